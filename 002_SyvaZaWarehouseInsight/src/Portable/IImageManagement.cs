@@ -1,0 +1,7 @@
+namespace SyvaZa.WarehouseInsight.Portable
+{
+	public interface IImageManagement
+	{
+		object GetMenuIconFromName(string name);
+	}
+}
