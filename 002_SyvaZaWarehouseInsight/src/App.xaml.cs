@@ -78,7 +78,7 @@ namespace SyvaZa.WarehouseInsight
             // Set fonts
             DevExpress.Mobile.DataGrid.ThemeFontAttributes headerFontAttribs = new DevExpress.Mobile.DataGrid.ThemeFontAttributes(
                 "Verdana", 
-                SyvaZa.WarehouseInsight.Portable.ConfigManager.Instance.GridHeaderFontSize,
+                PlatformSpecific.Helpers.CommonAndroidFunctions.GetLabelSize(SyvaZa.WarehouseInsight.Portable.ConfigManager.Instance.GridHeaderFontSize),
                 FontAttributes.None, 
                 ColorCollections.GridHeaderForegroundColor);
             DevExpress.Mobile.DataGrid.Theme.ThemeManager.Theme.HeaderCustomizer.Font = headerFontAttribs;
@@ -90,7 +90,7 @@ namespace SyvaZa.WarehouseInsight
 
             DevExpress.Mobile.DataGrid.ThemeFontAttributes cellFontAttribs = new DevExpress.Mobile.DataGrid.ThemeFontAttributes(
                 "Verdana", 
-                SyvaZa.WarehouseInsight.Portable.ConfigManager.Instance.GridCellFontSize, 
+                PlatformSpecific.Helpers.CommonAndroidFunctions.GetLabelSize(SyvaZa.WarehouseInsight.Portable.ConfigManager.Instance.GridCellFontSize), 
                 FontAttributes.None, 
                 ColorCollections.GridCellForegroundColor);
             DevExpress.Mobile.DataGrid.Theme.ThemeManager.Theme.CellCustomizer.Font = cellFontAttribs;

@@ -40,7 +40,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static bool GetBool(object value)
+        public static bool GetBool(this object value)
         {
             // Convert.ToString turns a boxed true into "True", which matches the "TRUE" entry.
             return GetBool(Convert.ToString(value));
@@ -107,7 +107,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// <summary>
         /// A non-numeric string throws FormatException. Only null or empty returns the default.
         /// </summary>
-        public static int GetInt(string value, int defaultValue)
+        public static int GetInt(this string value, int defaultValue = 0)
         {
             if (!string.IsNullOrEmpty(value))
             {
@@ -165,7 +165,7 @@ namespace SyvaZa.WarehouseInsight.Portable
             return GetDecimal(Convert.ToString(value), ConfigManager.Instance.CachedNAVServerCulture);
         }
 
-        public static decimal GetDecimal(string value)
+        public static decimal GetDecimal(this string value)
         {
             // A null culture means the parse uses the device's current culture.
             return GetDecimal(value, null);
@@ -215,7 +215,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// Returns the error text with its tags stripped, or an empty string when the reply is not
         /// an error. Any messages are raised even when there is no error.
         /// </summary>
-        public static string CheckError(string result, bool throwExceptionIfError)
+        public static string CheckError(string result, bool throwExceptionIfError = true)
         {
             var errorMessage = "";
             // The match is case-sensitive, and the reply must start with this tag.
@@ -273,7 +273,7 @@ namespace SyvaZa.WarehouseInsight.Portable
             CheckError(result, true);
         }
 
-        public static string GetValueResult(string result, bool throwExceptionIfError)
+        public static string GetValueResult(string result, bool throwExceptionIfError = true)
         {
             var resultToReturn = "";
 
@@ -454,7 +454,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// <returns>The column mapping name.</returns>
         /// <param name="columns">Columns.</param>
         /// <param name="columnName">Column name.</param>
-        public static string GetColumnMappingName(Dictionary<string, ColumnProperty> columns, string columnName, bool throwExceptionIfNotFound)
+        public static string GetColumnMappingName(Dictionary<string, ColumnProperty> columns, string columnName, bool throwExceptionIfNotFound = true)
         {
             // A null dictionary returns an empty string even when throwExceptionIfNotFound is set.
             if (columns != null)
@@ -522,7 +522,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// </summary>
         /// <returns>The decimal to string for server.</returns>
         /// <param name="inputNumber">Input number.</param>
-        public static string ConvertDecimalToStringForServer(decimal inputNumber)
+        public static string ConvertDecimalToStringForServer(this decimal inputNumber)
         {
             var result = inputNumber.ToString();
             var cu = ConfigManager.Instance.CachedNAVServerCulture;
@@ -557,7 +557,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// </summary>
         /// <returns>A string representation of the date, for sending to the server.</returns>
         /// <param name="value">Value.</param>
-        public static string ConvertDateTimeToStringServer(DateTime value)
+        public static string ConvertDateTimeToStringServer(this DateTime value)
         {
             if (value.Equals(ConfigManager.Instance.MinDate))
             {

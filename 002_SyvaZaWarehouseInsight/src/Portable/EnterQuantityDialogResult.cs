@@ -36,6 +36,10 @@ namespace SyvaZa.WarehouseInsight.Portable
         public int NumberOfLabels { get; set; }
         public DialogResult DialogResult { get; set; }
 
+        public EnterQuantityDialogResult()
+        {
+        }
+
         public EnterQuantityDialogResult(string serialNumber, string lotNumber, DateTime expiryDate, decimal valueUserUOM, string uom, int numLabels, DialogResult result)
         {
             SerialNumber = serialNumber;

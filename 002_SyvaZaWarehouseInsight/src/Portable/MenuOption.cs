@@ -100,7 +100,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         public Color TextColor { get; set; }
         public FontAttributes FontAttribute { get; set; }
 
-        public MenuOption(IImageManagement imageManager, DataRow menuOptionCollectionFromNAV, bool useGenericIcon)
+        public MenuOption(IImageManagement imageManager, DataRow menuOptionCollectionFromNAV, bool useGenericIcon = false)
         {
             AssignProperties(imageManager, menuOptionCollectionFromNAV, useGenericIcon);
         }

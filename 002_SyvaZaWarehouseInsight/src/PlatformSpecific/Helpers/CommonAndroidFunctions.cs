@@ -15,7 +15,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
 
         public static double GetLabelSize(Portable.Enums.WMDMNamedSize size)
         {
-            return Device.GetNamedSize(size, typeof(Label));
+            return Device.GetNamedSize((NamedSize)size, typeof(Label));
         }
     }
 }

@@ -203,7 +203,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
                 if (datagridCol != null)
                 {
                     isGrouped = datagridCol.IsGrouped ? "1" : "0";
-                    sortDir = datagridCol.SortOrder;
+                    sortDir = (ColumnSortDirection)datagridCol.SortOrder;
                     // A column counts as visible only if it is shown and has a positive width, so
                     // a column shrunk to zero width is stored as hidden.
                     colVisible = datagridCol.IsVisible && datagridCol.Width > 0 ? "1" : "0";

@@ -18,7 +18,7 @@ namespace SyvaZa.WarehouseInsight.Portable.Barcodes
         /// Returns null for plain text when decodeScans is false, and for a license plate that the
         /// server rejects. Exceptions from constructors and lookups propagate.
         /// </summary>
-        public static async Task<Barcode> GetBarcode(string scannedBarcode, Dictionary<string, object> pageContext, bool decodeScans)
+        public static async Task<Barcode> GetBarcode(string scannedBarcode, Dictionary<string, object> pageContext, bool decodeScans = true)
         {
             App.Logger.Trace("Start BarcodeFactory::GetBarcode");
             Barcode resultBarcode = null;
@@ -144,7 +144,7 @@ namespace SyvaZa.WarehouseInsight.Portable.Barcodes
         /// scan yields a TextOnlyBarcode instead of an exception. Failures on prefixed scans are
         /// rethrown.
         /// </summary>
-        public static async Task<Barcode> GetBarcode(string scannedBarcode, bool defaultTextOnly, Dictionary<string, object> pageContext, bool decodeScans)
+        public static async Task<Barcode> GetBarcode(string scannedBarcode, bool defaultTextOnly = true, Dictionary<string, object> pageContext = null, bool decodeScans = true)
         {
             Barcode resultBarcode = null;
             try

@@ -34,7 +34,7 @@ namespace SyvaZa.WarehouseInsight.Portable.Barcodes
                 {"temp_loc_code", LocationCode }
             };
 
-            var locationData = await NAVConnectionManagement.Instance.GetResponseFromNAV(NAVConnectionManagement.APIFunctionID.GetLocationData, parameters);
+            var locationData = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getLocationConfig, parameters);
             CommonFunctions.CheckError(locationData, true);
 
             var locationDoc = XDocument.Parse(locationData);

@@ -29,7 +29,8 @@ namespace SyvaZa.WarehouseInsight.Portable.Enums
 		/// </summary>
 		AndroindIntent,
 		KeyboardWithPrefix,
-		KeyboardWithTimer
+		KeyboardWithTimer,
+		HardwareScannerNoInput
 	}
 
 	public enum BlankBinBehavior

@@ -133,7 +133,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter
         /// Errors from the reload workflow are always swallowed. With closeOnError set, the page is
         /// popped instead. The result is always true.
         /// </summary>
-        public async Task<bool> ReloadDocumentDataAsync(Boolean closeOnError)
+        public async Task<bool> ReloadDocumentDataAsync(Boolean closeOnError = false)
         {
             Boolean close = false;
             try

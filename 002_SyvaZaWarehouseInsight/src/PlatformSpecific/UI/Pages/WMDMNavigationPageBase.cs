@@ -19,7 +19,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages
 
             AbsoluteLayout.SetLayoutFlags(activityIndicator, AbsoluteLayoutFlags.PositionProportional);
             AbsoluteLayout.SetLayoutBounds(activityIndicator, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
-            activityIndicator.Color = Effects.ColorCollections.ActivityIndicator;
+            activityIndicator.Color = UI.Effects.ColorCollections.ActivityIndicator;
 
             absoluteLayout.Children.Add(stackLayout);
             absoluteLayout.Children.Add(activityIndicator);

@@ -29,7 +29,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
             // Mode is a fixed field, while autoadvance and findline may come from context; they
             // default to off and on respectively.
             App.Logger.Trace("Start WfDisplayModeBlock");
-            DisplayModeType mode = (DisplayModeType)_interpreter.GetFieldValueAsInt(_blockElement, "mode", (int)DisplayModeType.Normal);
+            DisplayModeType mode = (DisplayModeType)_interpreter.GetFieldValueAsInt(_blockElement, "mode", (int)DisplayModeType.GridView);
             string autoAdvance = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "autoadvance", "0");
             string findLine = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "findline", "1");
 

@@ -68,7 +68,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
                     else
                     {
                         //Perform a POST to save the values directly to the given table view record:
-                        NAVResponse response = (await NAVConnectionManagement.Instance.SetRecordValue(Int32.Parse(navEventGen), 0, saveTableView, results.ResultData, 1));
+                        MiscNAVResult response = (await NAVConnectionManagement.Instance.SetRecordValue(Int32.Parse(navEventGen), 0, saveTableView, results.ResultData, 1));
                         if (response.Fail == 1)
                         {
                             throw new Exception(TranslationManager.Instance.GetTranslation("err_editable_panel_save"));

@@ -31,7 +31,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
 
             if (string.IsNullOrEmpty(eventId))
             {
-                throw new Exception("There is a missing definition for 'eventid'" + SyvaZa.WarehouseInsight.Portable.WfInterpreter.XmlTools.GetOuterXML(_blockElement));
+                throw new Exception("There is a missing definition for 'eventid'" + SyvaZa.WarehouseInsight.Portable.XmlTools.GetOuterXML(_blockElement));
             }
 
             // Must parse as an integer or Convert.ToInt32 throws; an empty id was already rejected

@@ -88,7 +88,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Configuration
             {
                 Text = TranslationManager.Instance.GetTranslation("config_login_clear_credentials"),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                BackgroundColor = Effects.ColorCollections.ButtonBG,
+                BackgroundColor = UI.Effects.ColorCollections.ButtonBG,
             };
             // Clears credentials for both flag values, true and false, so all stored credentials
             // are removed; no confirmation is shown.

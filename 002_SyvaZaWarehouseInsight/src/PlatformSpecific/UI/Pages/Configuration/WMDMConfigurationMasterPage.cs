@@ -64,7 +64,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Configuration
                 };
 
                 // Build the Menu
-                double v = ConfigManager.Instance.DefaultLabelSize;
+                var v = ConfigManager.Instance.DefaultLabelSize;
                 // Rows are sized from the configured label size so the menu scales with the text,
                 // e.g. a label size of 10 gives a default height of 20 and a row height of 40.
                 double defaultHeight = CommonAndroidFunctions.GetLabelSize(v) * 2;

@@ -217,7 +217,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Landing
                 }
 
                 // The LoginMethod.Never setting loads data even when neither sign-in succeeded.
-                if ((UserManager.UserLoggedIn && UserManager.WindowsLoggedIn) || ConfigManager.Instance.LoginMethod == LoginMethod.Never)
+                if ((UserManager.UserLoggedIn && UserManager.WindowsLoggedIn) || ConfigManager.Instance.LoginMethod == ConfigManager.LoginMode.None)
                 {
                     App.Logger.Info("Configuration loaded");
                     // This is set again because the indicator may have been stopped since the

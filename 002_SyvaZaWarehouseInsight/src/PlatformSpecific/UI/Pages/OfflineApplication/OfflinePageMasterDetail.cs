@@ -20,7 +20,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.OfflineApplication
                 OfflinePage detailPage = new OfflinePage(app, title, this);
                 Master = new OfflinePageMenu(detailPage, this);
                 Detail = new NavigationPage(detailPage);
-                MasterBehavior = ConfigManager.Instance.MenuBehavior;
+                MasterBehavior = (MasterBehavior)ConfigManager.Instance.MenuBehavior;
             }
             catch (System.Exception e)
             {

@@ -16,7 +16,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// whatever its state.
         /// </summary>
         TaskCompletionSource<CheckboxDialogResult> _tcs;
-        Switch _switch;
+        Xamarin.Forms.Switch _switch;
 
         public CheckboxDialog(TaskCompletionSource<CheckboxDialogResult> tcs, string title, string prompt, bool toggled) : base(true)
         {
@@ -25,7 +25,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
             _lblTitle.Text = title;
             PromptText = prompt;
 
-            _switch = new Switch()
+            _switch = new Xamarin.Forms.Switch()
             {
                 IsToggled = toggled,
                 VerticalOptions = LayoutOptions.StartAndExpand,

@@ -49,8 +49,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 };
                 lblColumn.SetBinding(Label.TextProperty, "Caption");
 
-                var Checkbox = new Switch();
-                Checkbox.SetBinding(Switch.IsToggledProperty, "Checked"); 
+                var Checkbox = new Xamarin.Forms.Switch();
+                Checkbox.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "Checked"); 
 
 
                 // The label takes the remaining width and the switch only what it needs, keeping

@@ -725,7 +725,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                                 this._itemBarcode.ItemNumber,
                                 this._itemBarcode.VariantCode,
                                 this.LotNumber.Text);
-                    OperationResults opResult = await NAVConnectionManagement.Instance.SetRecordValue(703, 6505, lnFilter, dresult.ResultData, 1);
+                    MiscNAVResult opResult = await NAVConnectionManagement.Instance.SetRecordValue(703, 6505, lnFilter, dresult.ResultData, 1);
                     // Only a Fail value of 1 counts as a failed save. It is raised as an exception
                     // so the shared handler below shows it.
                     if (opResult.Fail == 1)
@@ -772,7 +772,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                                 this._itemBarcode.ItemNumber,
                                 this._itemBarcode.VariantCode,
                                 this.SerialNumber.Text);
-                    OperationResults opResult = await NAVConnectionManagement.Instance.SetRecordValue(704, 6504, snFilter, dresult.ResultData, 1);
+                    MiscNAVResult opResult = await NAVConnectionManagement.Instance.SetRecordValue(704, 6504, snFilter, dresult.ResultData, 1);
                     if (opResult.Fail == 1)
                     {
                         throw new Exception(TranslationManager.Instance.GetTranslation("err_saving_serial_info"));

@@ -169,7 +169,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
 		async void KeyManager_BarcodeEntered(object sender, BarcodeScannedEventArgs e)
         {
-            var stack = Application.Current.MainPage.Navigation.ModalStack;
+            var stack = Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack;
 
             // Ignore scans when another modal is on top of this dialog; an empty stack lets the
             // scan through.
@@ -264,7 +264,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         public static Task<InputBoxResult> ShowEnterTextDialog(INavigation navigation, string title, 
                                                                string prompt, string defaultValue, int MaxLength, 
                                                                bool multiline, bool isPassword, bool closeOnBarcodeScan, 
-                                                               bool required, string placeholder, bool decodeScans)
+                                                               bool required = false, string placeholder = "", bool decodeScans = true)
         {
             var tcs = new TaskCompletionSource<InputBoxResult>();
             // The push is not awaited; the caller waits on the returned task, which completes only

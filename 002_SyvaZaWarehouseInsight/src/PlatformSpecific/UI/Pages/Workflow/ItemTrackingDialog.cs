@@ -392,7 +392,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 _lineQuantityToHandle = qd.QuantityToHandle;
                 // Without quantity validation the dialog starts as a new entry. Otherwise it
                 // starts from what already exists on the line.
-                if (_scanBehavior.QuantityValidationBehavior == QuantityValidationBehavior.None) 
+                if (_scanBehavior.QuantityValidationBehavior == QuantityValidationBehavior.NoLimit) 
                 {
                     defaultUOM = WfDialogEnterQuantityBlock.GetDefaultUnitOfMeasure(_itemBarcode, _scanBehavior, StartFromOption.New, _lineUOM);
                     initValue = await WfDialogEnterQuantityBlock.GetInitQuantity(_itemBarcode, _scanBehavior, StartFromOption.New, EventBehavior.ScanItem, defaultUOM, _lineUOM, _lineTotalQuantity, _lineHandledQuantity, _lineQuantityToHandle);

@@ -25,7 +25,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 var detailPage = new ItemTrackingDialog(tcs, requireSerialNumbers, requireLotNumbers, autoGenerateTracking, numLabels, interpreter, this);
                 Master = new ItemTrackingDialogMenu(detailPage, this);
                 Detail = new NavigationPage(detailPage);
-                MasterBehavior = ConfigManager.Instance.MenuBehavior;
+                MasterBehavior = (MasterBehavior)ConfigManager.Instance.MenuBehavior;
             }
             catch (Exception ex)
             {

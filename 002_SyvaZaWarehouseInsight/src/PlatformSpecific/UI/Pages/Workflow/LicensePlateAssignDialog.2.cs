@@ -181,7 +181,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 Master = new LicensePlateAssignDialogMenu(detail, this);
                 Detail = new NavigationPage(detail);
                 // Drawer behaviour follows the app-wide menu setting.
-                MasterBehavior = ConfigManager.Instance.MenuBehavior;
+                MasterBehavior = (MasterBehavior)ConfigManager.Instance.MenuBehavior;
             }
             catch (Exception ex)
             {

@@ -208,7 +208,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         protected void InitOptionsPanel()
         {
-            var panelFrame = new Frame { BorderColor = Effects.ColorCollections.PanelBorder, BackgroundColor = Effects.ColorCollections.HeaderPanelBG, VerticalOptions = LayoutOptions.Start, CornerRadius = 8, Margin = new Thickness(0, 0, 0, 0), Padding = 0 };
+            var panelFrame = new Frame { BorderColor = UI.Effects.ColorCollections.PanelBorder, BackgroundColor = UI.Effects.ColorCollections.HeaderPanelBG, VerticalOptions = LayoutOptions.Start, CornerRadius = 8, Margin = new Thickness(0, 0, 0, 0), Padding = 0 };
             StackLayout panel = new StackLayout { VerticalOptions = LayoutOptions.Start, Spacing = 0, Padding = 0, Margin = 0 };
             Label lblText = new Label { Text = TranslationManager.Instance.GetTranslation("assign_lp_option_prompt"), TextColor = Color.Black, Margin = new Thickness(5, 0, 0, 10), FontSize = CommonAndroidFunctions.GetLabelSize(ConfigManager.Instance.DefaultLabelSize) };
             panel.Children.Add(lblText);

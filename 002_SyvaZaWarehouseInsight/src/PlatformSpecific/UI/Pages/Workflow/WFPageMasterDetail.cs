@@ -24,7 +24,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
                 Master = MenuPage;
                 Detail = new NavigationPage(portraitPage);
-                MasterBehavior = Portable.ConfigManager.Instance.MenuBehavior;
+                MasterBehavior = (MasterBehavior)Portable.ConfigManager.Instance.MenuBehavior;
             }
             catch (System.Exception exError)
             {

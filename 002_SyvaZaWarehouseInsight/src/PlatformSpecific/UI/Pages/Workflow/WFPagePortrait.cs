@@ -582,7 +582,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     throw new Exception(TranslationManager.Instance.GetTranslation("err_configure_line_fields"));
                 }
 
-                if (startingFrom == StartFromOption.SelectedLine && columns != null)
+                if (startingFrom == StartFromOption.Existing && columns != null)
                 {
                     DataRow selectedRow = null;
                     if (_displayMode == DisplayModeType.GridView)

@@ -189,7 +189,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 MenuOption selectedOption = e.SelectedItem as MenuOption;
                 // With the None or Popover behaviours, the menu pane is closed before the action
                 // runs, so dialogs and the page are shown uncovered.
-                if (ConfigManager.Instance.MenuBehavior == WMDMMenuBehavior.None || ConfigManager.Instance.MenuBehavior == WMDMMenuBehavior.Popover)
+                if (ConfigManager.Instance.MenuBehavior == WMDMMenuBehavior.Default || ConfigManager.Instance.MenuBehavior == WMDMMenuBehavior.Popover)
                 {
                     _masterDetailPage.IsPresented = false;
                 }
