@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using SyvaZa.WarehouseInsight.PlatformSpecific.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SyvaZa.WarehouseInsight.Droid.AndroidConfigurationFunctions))]
 namespace SyvaZa.WarehouseInsight.Droid
 {
     /// <summary>

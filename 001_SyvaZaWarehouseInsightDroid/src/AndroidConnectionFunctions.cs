@@ -22,6 +22,7 @@ using Debug = System.Diagnostics.Debug;
 using Exception = System.Exception;
 using WifiManager = Android.Net.Wifi.WifiManager;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SyvaZa.WarehouseInsight.Droid.AndroidConnectionFunctions))]
 namespace SyvaZa.WarehouseInsight.Droid
 {
     public class AndroidConnectionFunctions : IPlatformSpecificConnectionFunctions

@@ -17,7 +17,7 @@ namespace SyvaZa.WarehouseInsight.Droid
     /// <summary>
     /// Single instance that owns the floating camera scan button drawn over other apps.
     /// </summary>
-    public sealed class CameraScanner
+    public sealed class CameraScanner : SyvaZa.WarehouseInsight.Portable.ICameraScannerOverlay
     {
         #region Private Properties
         private static readonly CameraScanner _instance = new CameraScanner();
@@ -73,7 +73,7 @@ namespace SyvaZa.WarehouseInsight.Droid
             // Touch is hooked as well as Click so that a drag can move the button without it also
             // counting as a scan.
             ScanButtonOverlay = new ImageView(MainActivity.Instance);
-            ScanButtonOverlay.SetImageResource(Resource.Drawable.scanbutton);
+            ScanButtonOverlay.SetImageResource(Resource.Drawable.camerascanimage);
             ScanButtonOverlay.Touch += ScanButtonOverlay_Touch;
             ScanButtonOverlay.Click += ScanButton_Click;
 
@@ -209,6 +209,18 @@ namespace SyvaZa.WarehouseInsight.Droid
                 {
                     ScanButtonOverlay.Visibility = Android.Views.ViewStates.Invisible;
                 }
+            }
+        }
+
+        public void SetOverlayVisible(bool visible)
+        {
+            if (visible)
+            {
+                ShowScanButton();
+            }
+            else
+            {
+                HideScanButton();
             }
         }
 

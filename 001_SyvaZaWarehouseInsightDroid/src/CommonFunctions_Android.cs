@@ -13,6 +13,7 @@ using SyvaZa.WarehouseInsight.PlatformSpecific.Helpers;
 
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SyvaZa.WarehouseInsight.Droid.CommonFunctions_Android))]
 namespace SyvaZa.WarehouseInsight.Droid
 {
     public class CommonFunctions_Android : IPlatformSpecificCommonFunctions

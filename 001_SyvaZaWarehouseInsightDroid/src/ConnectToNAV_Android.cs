@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Services.Protocols;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SyvaZa.WarehouseInsight.Droid.ConnectToNAV_Android))]
 namespace SyvaZa.WarehouseInsight.Droid
 {
     public class ConnectToNAV_Android : IConnectToNAV

@@ -118,7 +118,7 @@ namespace SyvaZa.WarehouseInsight.Droid
 
             // The receiver lives only between OnResume and OnPause, and is registered only when
             // the configured wedge mode is broadcast intent.
-            if (BarcodeWedgeReceiver == null && ConfigManager.Instance.BarcodeWedge == BarcodeWedgeType.BroadcastIntent)
+            if (BarcodeWedgeReceiver == null && ConfigManager.Instance.BarcodeWedge == BarcodeWedgeType.AndroindIntent)
             {
                 RegisterBarcodeReceiver();
             }

@@ -1,0 +1,3 @@
+// Namespaces that files import but that hold no types.
+namespace SyvaZa.WarehouseInsight.Library { }
+namespace SyvaZa.WarehouseInsight.Library.Extensions { }
