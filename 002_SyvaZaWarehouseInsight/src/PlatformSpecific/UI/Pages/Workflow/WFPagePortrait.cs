@@ -259,7 +259,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         public override void ShowSearchControl(bool visible)
         {
-            _searchBar.IsVisible = true;
+            _searchBar.IsVisible = visible;
         }
 
         public void PopulateHeaderTableLabels()
