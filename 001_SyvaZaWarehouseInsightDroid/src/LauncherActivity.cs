@@ -21,10 +21,8 @@ namespace SyvaZa.WarehouseInsight.Droid
 
             Forms.Init(this, savedInstanceState);
             DependencyService.RegisterSingleton<ICameraScannerOverlay>(CameraScanner.Instance);
-            App.CreateLogger();
 
             await ConfigManager.Instance.LoadDeviceConfigFile(FileManager.Instance);
-            App.Logger.UpdateLogLevel();
             TranslationManager.Instance.LoadTranslationsFromFile(FileManager.Instance, "SyvaZa.WarehouseInsight.Resources.translations.xml");
             ProfileManager.Instance.LoadProfileDocument();
 
