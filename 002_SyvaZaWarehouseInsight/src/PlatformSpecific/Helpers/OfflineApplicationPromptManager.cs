@@ -214,14 +214,14 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
             decimal result = 0.0m;
             if (field.RepeatMode == OfflineApplicationField.RepeatModeOption.RepeatAndSkip && previousEntry != null && previousEntry.Table.Columns.Contains(field.FieldName))
             {
-                result = (decimal)previousEntry[field.FieldName];
+                result = Convert.ToDecimal(previousEntry[field.FieldName]);
             }
             else
             {
                 decimal defaultValue = 0.0m;
                 if (field.RepeatMode == OfflineApplicationField.RepeatModeOption.RepeatAndShow && previousEntry != null)
                 {
-                    defaultValue = (decimal)previousEntry[field.FieldName];
+                    defaultValue = Convert.ToDecimal(previousEntry[field.FieldName]);
                 }
                 else if (!string.IsNullOrEmpty(field.DefaultValue))
                 {
