@@ -151,7 +151,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.OfflineApplication {
                     }
                     if (!validated) {
                         Controls[field.FieldName].Focus();
-                        await Messages.ShowError(null, string.Format(TranslationManager.Instance.GetTranslation("err_must_enter_value_for"), field.FieldName));
+                        await Messages.ShowError(null, string.Format(TranslationManager.Instance.GetTranslation("err_must_enter_value_for"), field.Caption));
                         break;
                     }
                 }
