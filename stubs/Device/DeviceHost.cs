@@ -745,7 +745,7 @@ namespace Device
 
         private static void SetFocused(VisualElement element, bool focused)
         {
-            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedProperty, focused);
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
         }
 
         private ScreenReader Read()
