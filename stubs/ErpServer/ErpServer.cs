@@ -6,6 +6,8 @@
 // WHI.ExecuteEvent(eventId, Entities, ref responseContent).
 // Event N is answered by the first existing file of "N.<key>=<value>.xml" (parameters in ordinal
 // key order), then "N.xml"; otherwise by "<ERROR>No reply for event N</ERROR>".
+// Each call is one line of requests.log: the event id, key=value for each parameter, "@" and the
+// URL path it was sent to (which holds the company on Business Central).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,7 +77,7 @@ namespace ErpServer
                     }
                 }
 
-                string line = string.Join(" ", new[] { eventId.ToString() }.Concat(parameters.Select(p => p.Key + "=" + p.Value)));
+                string line = string.Join(" ", new[] { eventId.ToString() }.Concat(parameters.Select(p => p.Key + "=" + p.Value))) + " @ " + context.Request.Url.AbsolutePath;
                 File.AppendAllText(Path.Combine(dataFolder, "requests.log"), line.Replace("\r", "\\r").Replace("\n", "\\n") + "\n");
 
                 string reply = SecurityElement.Escape(FindReply(dataFolder, eventId, parameters));
