@@ -187,12 +187,14 @@ namespace SyvaZa.WarehouseInsight.Tests
             using (var erp = new ErpStandIn())
             {
                 Replies(erp);
-                WriteConfig(_deviceFolder, erp.WebService, 1, "default_user_name", "alice", "default_user_password", "tfdsfs");
+                WriteConfig(_deviceFolder, erp.WebService, 1, "default_user_name", "alice", "default_user_password", "tfdsfs", "config_password", "1234");
                 File.WriteAllText(Path.Combine(_deviceFolder, "WMDMLog.txt"), "Scanner jammed\n");
                 using (Handheld device = Handheld.Start(_deviceFolder))
                 {
                     device.Do("menu");
-                    Assert.StartsWith("== System\n", device.Do("tap Configure"));
+                    device.Do("tap Configure");
+                    device.Do("fill Password = 1234");
+                    Assert.StartsWith("== System\n", device.Do("tap OK"));
                     device.Do("fill Company = CRONUS UK");
                     device.Do("menu");
                     Assert.Equal("== \nConfirm\n(Yes)\n(No)\nSave Changes?", device.Do("tap Logins"));
