@@ -206,7 +206,12 @@ namespace SyvaZa.WarehouseInsight.Tests
                     Assert.Equal("", ReadConfig(_deviceFolder)["default_user_password"]);
 
                     device.Do("menu");
+                    device.Do("tap Device");
+                    device.Do("fill Decimal places = 3");
+                    device.Do("menu");
                     device.Do("tap Barcoding");
+                    Assert.StartsWith("== Barcoding\n", device.Do("tap Yes"));
+                    Assert.Equal("3", ReadConfig(_deviceFolder)["decimal_places"]);
                     device.Do("fill Barcode Wedge = Android Intent");
                     device.Do("fill Intent Action = com.example.SCAN");
                     device.Do("fill Intent Category = android.intent.category.DEFAULT");
