@@ -98,18 +98,7 @@ namespace Device
 
         public string GrantOverlayPermission()
         {
-            return (string)Invoke(() =>
-            {
-                _idleWorkers = BusyWorkers();
-                Android.Provider.Settings.OverlayPermissionGranted = true;
-                // Android's settings screen always returns "cancelled".
-                foreach (ActivityResultRequest request in Activity.PendingResults.Where(r => r.Intent.Action == "android.settings.action.MANAGE_OVERLAY_PERMISSION").ToList())
-                {
-                    Act(() => request.Complete(Result.Canceled, null));
-                }
-                Settle();
-                return Render();
-            });
+            return Do("allow");
         }
 
         private object Invoke(Func<object> work)
@@ -227,6 +216,9 @@ namespace Device
                     break;
                 case "wait":
                     refused = Wait(text);
+                    break;
+                case "allow":
+                    refused = Allow();
                     break;
                 case "quit":
                     refused = Quit();
@@ -464,6 +456,20 @@ namespace Device
             return null;
         }
 
+        /// <summary>
+        /// The user allows the app to draw over other apps in the system settings and comes back.
+        /// </summary>
+        private string Allow()
+        {
+            Android.Provider.Settings.OverlayPermissionGranted = true;
+            // Android's settings screen always returns "cancelled".
+            foreach (ActivityResultRequest request in Activity.PendingResults.Where(r => r.Intent.Action == "android.settings.action.MANAGE_OVERLAY_PERMISSION").ToList())
+            {
+                Act(() => request.Complete(Result.Canceled, null));
+            }
+            return null;
+        }
+
         private string Wait(string text)
         {
             int ms;
@@ -613,7 +619,7 @@ namespace Device
                 }
             }
 
-            List<Page> chain = Chain();
+            List<Page> chain = Shown(Chain());
             if (chain.SequenceEqual(_chain))
             {
                 return false;
@@ -666,6 +672,15 @@ namespace Device
                 page = container != null ? container.CurrentPage : (page as FlyoutPage)?.Detail;
             }
             return chain;
+        }
+
+        /// <summary>
+        /// The pages whose views are in the window: the chain, with a side-menu page's menu page
+        /// beside its detail (Android keeps the closed drawer attached, so the menu page appears too).
+        /// </summary>
+        private static List<Page> Shown(List<Page> chain)
+        {
+            return chain.SelectMany(p => p is FlyoutPage flyout && flyout.Flyout != null ? new[] { p, flyout.Flyout } : new[] { p }).ToList();
         }
 
         /// <summary>

@@ -26,6 +26,7 @@
 //   back              Android Back (an open alert takes it first)
 //   pause, resume     the activity lifecycle
 //   wait MS           lets MS milliseconds pass
+//   allow             the user allows the app to draw over other apps (the system setting)
 //   quit              pauses and destroys the activity; the device ends
 // A command that cannot be done prints one line saying why instead of the screen.
 //
