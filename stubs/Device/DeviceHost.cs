@@ -613,7 +613,7 @@ namespace Device
                 }
             }
 
-            List<Page> chain = Chain();
+            List<Page> chain = Shown(Chain());
             if (chain.SequenceEqual(_chain))
             {
                 return false;
@@ -666,6 +666,15 @@ namespace Device
                 page = container != null ? container.CurrentPage : (page as FlyoutPage)?.Detail;
             }
             return chain;
+        }
+
+        /// <summary>
+        /// The pages whose views are in the window: the chain, with a side-menu page's menu page
+        /// beside its detail (Android keeps the closed drawer attached, so the menu page appears too).
+        /// </summary>
+        private static List<Page> Shown(List<Page> chain)
+        {
+            return chain.SelectMany(p => p is FlyoutPage flyout && flyout.Flyout != null ? new[] { p, flyout.Flyout } : new[] { p }).ToList();
         }
 
         /// <summary>
