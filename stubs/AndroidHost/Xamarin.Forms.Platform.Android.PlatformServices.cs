@@ -35,11 +35,6 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Host side: the last Uri the app asked the system to open (Device.OpenUri).
-        /// </summary>
-        public Uri LastOpenedUri { get; private set; }
-
-        /// <summary>
         /// Host side: set when the app asked to quit (Application.Quit).
         /// </summary>
         public bool QuitRequested { get; private set; }
@@ -169,9 +164,12 @@ namespace Xamarin.Forms.Platform.Android
             throw new NotSupportedException("Isolated storage is not provided by this host.");
         }
 
+        /// <summary>
+        /// Device.OpenUri: a view intent for the Uri, as Forms starts it on Android.
+        /// </summary>
         public void OpenUriAction(Uri uri)
         {
-            LastOpenedUri = uri;
+            global::Android.App.Application.Context.StartActivity(new global::Android.Content.Intent(global::Android.Content.Intent.ActionView, global::Android.Net.Uri.Parse(uri.AbsoluteUri)));
         }
 
         public void QuitApplication()

@@ -210,6 +210,9 @@ namespace Device
                 case "camera":
                     refused = Camera(text);
                     break;
+                case "draw":
+                    refused = Draw(text);
+                    break;
                 case "answer":
                     refused = Answer(text);
                     break;
@@ -398,6 +401,32 @@ namespace Device
                 return "no camera scanner is open";
             }
             Act(() => scanner.ReadBarcode(text));
+            return null;
+        }
+
+        /// <summary>
+        /// One pen stroke through the points "X,Y X,Y ..." on the signature pad of the top page.
+        /// </summary>
+        private string Draw(string text)
+        {
+            Page top = Chain().LastOrDefault();
+            SignaturePad.Forms.SignaturePadView pad = top == null ? null : top.Descendants().OfType<SignaturePad.Forms.SignaturePadView>().FirstOrDefault();
+            if (pad == null)
+            {
+                return "no signature pad is open";
+            }
+            var points = new List<Point>();
+            foreach (string pair in text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] xy = pair.Split(',');
+                double x, y;
+                if (xy.Length != 2 || !double.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !double.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                {
+                    return "draw needs points X,Y X,Y ...";
+                }
+                points.Add(new Point(x, y));
+            }
+            Act(() => pad.AddStroke(points));
             return null;
         }
 
@@ -754,7 +783,8 @@ namespace Device
 
         private static void SetFocused(VisualElement element, bool focused)
         {
-            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedProperty, focused);
+            // IsFocused is read-only: set through its key, as the renderers do.
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
         }
 
         private ScreenReader Read()

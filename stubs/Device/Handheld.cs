@@ -16,11 +16,13 @@
 //                     cells (a tap on the selected row is a double tap); a grid column header (a long
 //                     press: its menu)
 //   fill NAME = TEXT  an entry or editor found by its placeholder, else by the label before it: sets
-//                     the text, focuses it and completes it; a picker or date picker likewise: selects
+//                     the text, focuses it and completes it; a search bar likewise: sets the text and
+//                     submits it (focus, search, unfocus); a picker or date picker likewise: selects
 //   key NAME          a hardware key by its Android Keycode name (Enter, DpadDown, Back, F1, ...)
 //   type TEXT         each character as a key through the activity (the keyboard wedge)
 //   intent TEXT       a scanner broadcast with the configured action, category and extra = TEXT
 //   camera TEXT       the open camera scanner page reads TEXT
+//   draw X,Y X,Y ...  one pen stroke through those points on the open signature pad
 //   answer TEXT       the button TEXT of the open alert or action sheet
 //   menu              opens the side menu
 //   back              Android Back (an open alert takes it first)
@@ -35,7 +37,7 @@
 //   {text}                   a toolbar item
 //   then each visible element in visual-tree order, the open side menu's items first:
 //   text                     a label
-//   [placeholder: text]      an entry or editor (a password entry shows asterisks)
+//   [placeholder: text]      an entry, editor or search bar (a password entry shows asterisks)
 //   (text)                   a button
 //   <on> / <off>             a switch, on its label's line (the label before it, else after it)
 //   (name)                   an image with a tap gesture: its file name, or "image"

@@ -160,6 +160,17 @@ namespace Device
                         return null;
                     });
                     return;
+                case SearchBar search:
+                    // Android's search key submits the query and takes the focus away.
+                    AddField(search, search.Placeholder, search.Text, enabled, text =>
+                    {
+                        search.Text = text;
+                        search.Focus();
+                        ((ISearchBarController)search).OnSearchButtonPressed();
+                        search.Unfocus();
+                        return null;
+                    });
+                    return;
                 case Switch toggle:
                     AddSwitch(toggle, enabled);
                     return;
