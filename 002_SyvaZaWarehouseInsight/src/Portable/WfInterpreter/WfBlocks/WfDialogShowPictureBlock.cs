@@ -33,7 +33,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
             App.Logger.Trace("Start WfDialogShowPictureBlock");
             string getfilename     = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "getfilename", "");
             string imageblob       = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "imageblob");
-            string time            = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "displaytime");
+            string time            = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "displaytime", "");
             string enableControl   = await _interpreter.ExtractValueAsync(_interpreter.Page.GetPageContext(), _blockElement, "enabled", "1");
 
             int displayTime;

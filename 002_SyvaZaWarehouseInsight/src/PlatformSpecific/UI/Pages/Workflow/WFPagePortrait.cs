@@ -65,8 +65,6 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     App.KeyManager.BarcodeEntered += KeyManager_BarcodeEntered;
                 }
 
-                // Unfocused is detached in OnDisappearing but TextChanged is not, so each
-                // appearance adds another TextChanged handler.
                 _searchBar.Unfocused += SearchBar_Unfocused;
                 _searchBar.TextChanged += SearchBar_TextChanged;
 
@@ -114,6 +112,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     App.KeyManager.BarcodeEntered -= KeyManager_BarcodeEntered;
                 }
                 _searchBar.Unfocused -= SearchBar_Unfocused;
+                _searchBar.TextChanged -= SearchBar_TextChanged;
 
                 // Grid state and the hide-completed setting are saved only when the grid is
                 // showing. The setting is saved under the grid name, while the constructor reads
