@@ -347,6 +347,7 @@ namespace SyvaZa.WarehouseInsight.Tests
                 new[] { "Caption", "Again", "Standard Action", "37", "WebService", "Receive" },
                 new[] { "Caption", "Hide completed", "Standard Action", "30" },
                 new[] { "Caption", "Change", "Standard Action", "2", "Require Line", "1" },
+                new[] { "Caption", "Photo", "Standard Action", "34", "NavEventGenID", "50042" },
                 new[] { "Caption", "Close", "Standard Action", "1" });
             string change = Chain(Block("wmdmcontrollerchangequantityonrow"), Block("wmdmruneventv2", "eventid", "50041"));
             using (var s = new WorkflowSession(menu: menu, data: erp =>
@@ -370,6 +371,11 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("menu");
                 s.Do("tap Change");
                 Assert.Contains(" Line No_=20000 ", s.Last(50041));
+
+                // No photo picked: the item stops before its event.
+                s.Do("menu");
+                s.Do("tap Photo");
+                Assert.Null(s.Last(50042));
 
                 // The new screen starts from this page's context, so it loads the same receipt.
                 s.Do("menu");
