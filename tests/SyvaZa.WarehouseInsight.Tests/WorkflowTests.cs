@@ -225,6 +225,10 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("tap OK");
                 Assert.Contains(" Line No_=20000 ", s.Last(50003));
                 Assert.Contains(" action_result=2 ", s.Last(50003));
+
+                // The closed dialogs take no scan: the item is decoded once, by the screen.
+                s.Scan("1001");
+                Assert.Equal(1, s.Count(700));
             }
         }
 

@@ -171,9 +171,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         {
             var stack = Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack;
 
-            // Ignore scans when another modal is on top of this dialog; an empty stack lets the
-            // scan through.
-            if (stack.Count > 0 && stack[stack.Count - 1] != this)
+            // Ignore scans unless this dialog is the top modal, so a closed dialog takes none.
+            if (stack.Count == 0 || stack[stack.Count - 1] != this)
                 return;
 
             // The raw scan text is used, not the decoded value; decoding only affects what
