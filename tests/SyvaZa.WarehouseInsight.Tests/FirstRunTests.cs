@@ -67,7 +67,7 @@ namespace SyvaZa.WarehouseInsight.Tests
 
                 device.Do("fill User name = alice");
                 screen = device.Do("fill Password = secret");
-                Assert.Equal("== Warehouse Insight\n- Receive\n- Count\nalice\nCRONUS", screen);
+                Assert.Equal("== Warehouse Insight\n- Receive\n- Count\n- Check\nalice\nCRONUS", screen);
                 string[] requests = erp.Requests;
                 Assert.StartsWith("10 ", requests[0]);
                 Assert.Contains(" user_name=alice ", requests[0]);

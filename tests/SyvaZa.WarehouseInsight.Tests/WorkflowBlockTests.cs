@@ -198,6 +198,7 @@ namespace SyvaZa.WarehouseInsight.Tests
             using (var s = new WorkflowSession(workflow))
             {
                 s.Erp.Reply(96001, "workflow", "other", "<xml>" + other + "</xml>");
+                s.Erp.Reply(700, "barcode", "XYZ", "<ERROR>Unknown barcode</ERROR>");
                 Assert.Equal("== \nImage\n(Close)\n(Stay)", s.Do("tap Receive"));
                 Assert.Matches("^== \nImage\n\\(Close\\)\n\\(Stay\\)\nClosing in (10|9|8) s$", s.Do("wait 1000"));
                 Assert.Equal("== \nCalc 18", s.Do("tap Close"));

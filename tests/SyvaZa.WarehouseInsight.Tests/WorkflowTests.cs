@@ -427,6 +427,7 @@ namespace SyvaZa.WarehouseInsight.Tests
             using (var s = new WorkflowSession(workflow))
             {
                 s.Erp.Reply(700, "barcode", "B-01", "<BIN>B-01</BIN>");
+                s.Erp.Reply(700, "barcode", "XYZ", "<ERROR>Unknown barcode</ERROR>");
                 s.Do("tap Receive");
                 Assert.Equal("== \nBin B-01", s.Scan("B-01"));
                 Assert.Equal("== \nDocument 106001", s.Scan("%PO%106001"));
