@@ -454,7 +454,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// <returns>The column mapping name.</returns>
         /// <param name="columns">Columns.</param>
         /// <param name="columnName">Column name.</param>
-        public static string GetColumnMappingName(Dictionary<string, ColumnProperty> columns, string columnName, bool throwExceptionIfNotFound = true)
+        public static string GetColumnMappingName(Dictionary<string, ColumnProperty> columns, string columnName, bool throwExceptionIfNotFound = false)
         {
             // A null dictionary returns an empty string even when throwExceptionIfNotFound is set.
             if (columns != null)

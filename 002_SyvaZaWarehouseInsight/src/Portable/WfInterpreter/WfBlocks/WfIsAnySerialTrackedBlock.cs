@@ -33,7 +33,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
             Dictionary<string, object> currentLineRecord = _interpreter.Page.GetSelectedLineContext();
             if (currentLineRecord.ContainsKey("Item Tracking Code"))
             {
-                retVal = ItemTrackingCodeManager.Instance.IsAnySerialTracked((string)currentLineRecord["Item Tracking Code"]);
+                retVal = (string)currentLineRecord["Item Tracking Code"] != "" && ItemTrackingCodeManager.Instance.IsAnySerialTracked((string)currentLineRecord["Item Tracking Code"]);
             }
             else
             {

@@ -572,7 +572,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 if (!DateTime.TryParse(this.ExpiryDate.Text, out expiry))
                 {
                     expiry = ConfigManager.Instance.MinDate;
-                    if(ItemTrackingCodeManager.Instance.GetTrackingCode(_itemBarcode.ItemTrackingCode).ManExpiryDateReq)
+                    if(_itemBarcode.ItemTrackingCode != "" && ItemTrackingCodeManager.Instance.GetTrackingCode(_itemBarcode.ItemTrackingCode).ManExpiryDateReq)
                     {
                         this.ExpiryDate.Focus();
                         await Messages.ShowError(this, TranslationManager.Instance.GetTranslation("err_expiry_required"));
