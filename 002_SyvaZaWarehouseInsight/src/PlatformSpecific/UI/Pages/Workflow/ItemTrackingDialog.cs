@@ -409,6 +409,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 // blanking them.
                 if (serialNumber != "") _itemBarcode.SerialNumber = serialNumber;
                 if (lotNumber != "") _itemBarcode.LotNumber = lotNumber;
+                if (expirationDate != ConfigManager.Instance.MinDate) _itemBarcode.ExpirationDate = expirationDate;
 
                 EnterQuantityDialogOverride overrides = new EnterQuantityDialogOverride();
                 if (_interpreter.Page.GetPageContext().ContainsKey("override_allow_excess"))
@@ -590,9 +591,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                             quantityLineUOM = ItemUnitOfMeasureManagement.ConvertUnitOfMeasure(quantityLineUOM, fromUOM, toUOM);
                         }
                         // The server gets the line's new to-handle total: the other entries plus
-                        // the edited amount. For example, 8 from the other entries plus a new 3
-                        // sends 11.
-                        _interpreter.Page.GetPageContext()["form.TotalQuantityLineUOM"] = CommonFunctions.ConvertDecimalToStringForServer(quantityLineUOM + totalHandledQty);
+                        // the edited amount. For example, to handle 6 with this entry 2 and a new 3
+                        // sends 7.
+                        _interpreter.Page.GetPageContext()["form.TotalQuantityLineUOM"] = CommonFunctions.ConvertDecimalToStringForServer(quantityLineUOM + _lineQuantityToHandle - newLotSerialQty);
                         _interpreter.Page.GetPageContext()["form.QuantityLineUOM"] = CommonFunctions.ConvertDecimalToStringForServer(quantityLineUOM);
                         _interpreter.Page.GetPageContext()["form.UnitOfMeasure"] = result.UnitOfMeasure;
                         _interpreter.Page.GetPageContext()["form.NumberOfLabels"] = result.NumberOfLabels;
@@ -661,7 +662,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                         _interpreter.Page.GetPageContext()["form.QuantityLineUOM"] = CommonFunctions.ConvertDecimalToStringForServer(-(decimal)row["QtyToHandleLineUOM"]);
                         _interpreter.Page.GetPageContext()["form.UnitOfMeasure"] = _lineUOM;
                         _interpreter.Page.GetPageContext()["form.NumberOfLabels"] = 0;
-                        _interpreter.Page.GetPageContext()["form.ExpiryDate"] = (DateTime)row["ExpiryDate"];
+                        _interpreter.Page.GetPageContext()["form.ExpiryDate"] = CommonFunctions.ConvertDateTimeToStringServer((DateTime)row["ExpiryDate"]);
 
                         _interpreter.Page.GetPageContext()["reservation_entry_number"] = row["EntryNumber"];
 
