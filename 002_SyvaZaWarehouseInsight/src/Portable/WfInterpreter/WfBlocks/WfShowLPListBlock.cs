@@ -46,7 +46,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
                 _interpreter.Page.GetPageContext()["dialog_result"] = Convert.ToInt32(result.DialogResult).ToString();
                 // The chosen row's "No_" column becomes the action result; no selection gives an
                 // empty string.
-                _interpreter.Page.GetPageContext()["action_result"] = result.ActionResults == null ? "" : result.ActionResults["No_"].ToString();
+                _interpreter.Page.GetPageContext()["action_result"] = result.ActionResults == null || !result.ActionResults.ContainsKey("No_") ? "" : result.ActionResults["No_"].ToString();
             }
             finally
             {

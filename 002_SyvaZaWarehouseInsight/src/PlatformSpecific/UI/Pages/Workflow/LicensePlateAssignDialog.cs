@@ -171,10 +171,10 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     {
                         if (item.ItemNumber.Equals(rw["No_"].ToString(), StringComparison.CurrentCultureIgnoreCase) && item.VariantCode.Equals(rw["Variant Code"].ToString(), StringComparison.CurrentCultureIgnoreCase))
                         {
-                            // Each matching document line adds this row's own Quantity, not the
-                            // document line's. Two matches on a row of 5 give 10, which the cap
-                            // below brings back to 5.
-                            usingQty += decimal.Parse(rw["Quantity"].ToString());
+                            // Each matching document line adds the quantity it still needs. Two
+                            // lines needing 3 each on a row of 5 give 6, which the cap below brings
+                            // back to 5.
+                            usingQty += item.QtyNeeded;
                         }
                     }
                 }
