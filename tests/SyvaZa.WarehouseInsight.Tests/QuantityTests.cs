@@ -19,8 +19,6 @@ namespace SyvaZa.WarehouseInsight.Tests
 
         public const string LotTracked = "<block type=\"wmdmisanylottracked\"></block>";
 
-        public const string SerialTracked = "<block type=\"wmdmisanyserialtracked\"></block>";
-
         /// <summary>
         /// A scan behaviour for "receive": remaining quantity on scan and by hand, base unit, no
         /// excess; the pairs (element, value) change or add elements.
@@ -66,12 +64,12 @@ namespace SyvaZa.WarehouseInsight.Tests
         }
 
         /// <summary>
-        /// Custom-event menu items, each (caption, shortcut): the event is the caption in lower case.
+        /// A menu with one custom-event item that needs a line; the event is the caption in lower
+        /// case.
         /// </summary>
-        public static string CustomMenu(params string[] items)
+        public static string CustomMenu(string caption, string shortcut)
         {
-            return Menu(Enumerable.Range(0, items.Length / 2).Select(i => new[] { "Caption", items[2 * i], "Shortcut", items[2 * i + 1], "Standard Action", "38",
-                "WebService", items[2 * i].ToLower(), "Require Line", "1" }).ToArray());
+            return Menu(new[] { "Caption", caption, "Shortcut", shortcut, "Standard Action", "38", "WebService", caption.ToLower(), "Require Line", "1" });
         }
 
         public static string Custom(string name, params string[] blocks)
@@ -161,8 +159,17 @@ namespace SyvaZa.WarehouseInsight.Tests
                 TrackedReceipt.Sent(s, 50510, "dialog_result=1", "form.LotNumber=L-0002", "form.SerialNumber=", "form.QuantityUserUOM=4", "form.QuantityLineUOM=4",
                     "form.TotalQuantityLineUOM=7", "form.UnitOfMeasure=PCS", "form.NumberOfLabels=2", "form.ExpiryDate=");
                 Assert.Equal(2, s.Count(50000));
+
+                // A serial is made for the serial-tracked line (802), which takes one unit.
+                s.Do("answer OK");
+                s.Scan("1001");
+                Assert.Contains("\nSerial number\n[: SN-0002]\n(info.png)\nExpiry date\n[: ]\n(calendar.png)\nQuantity\n[: 1]\n", s.Do("tap Quantity"));
+                TrackedReceipt.Sent(s, 802, "item_number=1001", "variant_code=");
+                s.Do("tap OK");
+                TrackedReceipt.Sent(s, 50510, "form.SerialNumber=SN-0002", "form.LotNumber=", "form.QuantityUserUOM=1", "form.TotalQuantityLineUOM=2");
             }
         }
+
         [Fact]
         public void ExtensionFieldsTakeTheirDefaultsAndAreValidatedIntoTheContext()
         {
