@@ -64,6 +64,16 @@ namespace SyvaZa.WarehouseInsight.Tests
         }
 
         /// <summary>
+        /// The configuration barcode that points a device at this ERP: config WH1, company CRONUS,
+        /// user sign-in.
+        /// </summary>
+        public string ConfigBarcode()
+        {
+            return "%config%<ANY><OPTION key=\"config_id\" value=\"WH1\" /><OPTION key=\"company\" value=\"CRONUS\" />"
+                + "<OPTION key=\"webservice\" value=\"" + WebService + "\" /><OPTION key=\"login_mode\" value=\"1\" /></ANY>";
+        }
+
+        /// <summary>
         /// Starts from the sample replies that ship beside the stand-in.
         /// </summary>
         public void UseSampleData()

@@ -56,7 +56,7 @@ namespace SyvaZa.WarehouseInsight.Tests
 
                 // The default keyboard wedge reads a barcode between "<" and ">", so the XML in it
                 // is HTML-escaped.
-                string screen = device.Do("type <" + ConfigBarcode(erp).Replace("<", "&lt;").Replace(">", "&gt;") + ">");
+                string screen = device.Do("type <" + erp.ConfigBarcode().Replace("<", "&lt;").Replace(">", "&gt;") + ">");
                 Assert.StartsWith("== Sign In\nEnter your user name and password.\n[User name: ]\n[Password: ]\n", screen);
                 Assert.Empty(erp.Requests);
                 Dictionary<string, string> config = ReadConfig();
@@ -90,7 +90,7 @@ namespace SyvaZa.WarehouseInsight.Tests
             {
                 Assert.StartsWith("== Device Setup\n", device.Screen);
 
-                string screen = device.Do("intent " + ConfigBarcode(erp));
+                string screen = device.Do("intent " + erp.ConfigBarcode());
                 Assert.StartsWith("== Sign In\n", screen);
                 Assert.Equal("CRONUS", ReadConfig()["company"]);
             }
@@ -107,7 +107,7 @@ namespace SyvaZa.WarehouseInsight.Tests
                 Assert.EndsWith("\n! Message: Camera scanning needs access to the camera.\n\u2022 Allow it on the next screen. [OK]", screen);
                 Assert.Equal("== ", device.Do("answer OK"));
 
-                screen = device.Do("camera " + ConfigBarcode(erp));
+                screen = device.Do("camera " + erp.ConfigBarcode());
                 Assert.StartsWith("== Sign In\n", screen);
                 Dictionary<string, string> config = ReadConfig();
                 Assert.Equal("CRONUS", config["company"]);
@@ -132,15 +132,6 @@ namespace SyvaZa.WarehouseInsight.Tests
 
             Assert.False(ReadConfig().ContainsKey("company"));
             Assert.Contains("The configuration barcode is not valid", File.ReadAllText(Path.Combine(_deviceFolder, "WMDMLog.txt")));
-        }
-
-        private static string ConfigBarcode(ErpStandIn erp)
-        {
-            return "%config%" + new XElement("ANY",
-                Option("config_id", "WH1"),
-                Option("company", "CRONUS"),
-                Option("webservice", erp.WebService),
-                Option("login_mode", "1")).ToString(SaveOptions.DisableFormatting);
         }
 
         private static XElement Option(string key, string value)

@@ -196,11 +196,7 @@ namespace SyvaZa.WarehouseInsight.Tests
         /// </summary>
         private Handheld SignIn(ErpStandIn erp)
         {
-            string barcode = "%config%" + new XElement("ANY",
-                Option("config_id", "WH1"),
-                Option("company", "CRONUS"),
-                Option("webservice", erp.WebService),
-                Option("login_mode", "1")).ToString(SaveOptions.DisableFormatting);
+            string barcode = erp.ConfigBarcode();
             Handheld device = Handheld.Start(_deviceFolder);
             device.Do("type <" + barcode.Replace("<", "&lt;").Replace(">", "&gt;") + ">");
             device.Do("fill User name = alice");
@@ -226,11 +222,6 @@ namespace SyvaZa.WarehouseInsight.Tests
             return new XElement("FIELD", new XElement("FIELD_NAME", name), new XElement("FIELD_CAPTION", caption), new XElement("FIELD_PROMPT", caption + "?"),
                 new XElement("DATA_TYPE", dataType), new XElement("REQUIRED", required), new XElement("OPTION_VALUES", options),
                 new XElement("DEFAULT_VALUE", defaultValue), new XElement("REPEAT_MODE", repeatMode));
-        }
-
-        private static XElement Option(string key, string value)
-        {
-            return new XElement("OPTION", new XAttribute("key", key), new XAttribute("value", value));
         }
 
         private XElement SavedEntries()

@@ -31,8 +31,7 @@ namespace SyvaZa.WarehouseInsight.Tests
                 Erp.Reply(80000, "form_id", "24", menu);
             }
             Device = Handheld.Start(_deviceFolder);
-            string config = "%config%" + new XElement("ANY",
-                Option("config_id", "WH1"), Option("company", "CRONUS"), Option("webservice", Erp.WebService), Option("login_mode", "1")).ToString(SaveOptions.DisableFormatting);
+            string config = Erp.ConfigBarcode();
             Device.Do("type <" + config.Replace("<", "&lt;").Replace(">", "&gt;") + ">");
             Device.Do("fill User name = alice");
             Device.Do("fill Password = secret");
@@ -144,11 +143,6 @@ namespace SyvaZa.WarehouseInsight.Tests
                     return new XElement("F", new XAttribute("i", i), value);
                 }))))));
             return table.ToString(SaveOptions.DisableFormatting);
-        }
-
-        private static XElement Option(string key, string value)
-        {
-            return new XElement("OPTION", new XAttribute("key", key), new XAttribute("value", value));
         }
 
         public void Dispose()
