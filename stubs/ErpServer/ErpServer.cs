@@ -5,7 +5,8 @@
 // object[][] {key, value}, companyName) -> string; any other path speaks the Business Central
 // WHI.ExecuteEvent(eventId, Entities, ref responseContent).
 // Event N is answered by the first existing file of "N.<key>=<value>.xml" (parameters in ordinal
-// key order), then "N.xml"; otherwise by "<ERROR>No reply for event N</ERROR>".
+// key order), then "N.xml"; otherwise by "<ERROR>No reply for event N</ERROR>". A Business Central
+// call looks in the data folder's subfolder "bc" first (its menus have other columns).
 // Each call is one line of requests.log: the event id, key=value for each parameter, "@" and the
 // URL path it was sent to (which holds the company on Business Central).
 using System;
@@ -80,7 +81,8 @@ namespace ErpServer
                 string line = string.Join(" ", new[] { eventId.ToString() }.Concat(parameters.Select(p => p.Key + "=" + p.Value))) + " @ " + context.Request.Url.AbsolutePath;
                 File.AppendAllText(Path.Combine(dataFolder, "requests.log"), line.Replace("\r", "\\r").Replace("\n", "\\n") + "\n");
 
-                string reply = SecurityElement.Escape(FindReply(dataFolder, eventId, parameters));
+                string reply = SecurityElement.Escape((onPremise ? null : FindReply(Path.Combine(dataFolder, "bc"), eventId, parameters))
+                    ?? FindReply(dataFolder, eventId, parameters) ?? "<ERROR>No reply for event " + eventId + "</ERROR>");
                 string ns = call.Name.NamespaceName;
                 body = onPremise
                     ? "<ExecuteEventResponse xmlns=\"" + ns + "\"><ExecuteEventResult>" + reply + "</ExecuteEventResult></ExecuteEventResponse>"
@@ -111,7 +113,7 @@ namespace ErpServer
             }
 
             string plain = Path.Combine(dataFolder, eventId + ".xml");
-            return File.Exists(plain) ? File.ReadAllText(plain) : "<ERROR>No reply for event " + eventId + "</ERROR>";
+            return File.Exists(plain) ? File.ReadAllText(plain) : null;
         }
 
         static XElement Child(XElement parent, string localName)
