@@ -31,6 +31,9 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("menu");
                 Assert.Contains("\nLot number\n[: ]\n", s.Do("tap Add"));
                 s.Do("fill Lot number = L-0005");
+                s.Do("fill Quantity = 6");
+                Assert.EndsWith("\n! Error: The quantity cannot be more than 5 PCS. [OK]", s.Do("tap OK"));
+                s.Do("answer OK");
                 s.Do("fill Quantity = 2");
                 Assert.EndsWith("\nRemaining:\n3\nUnit:\nPCS\n| Serial No. | Lot No. | Quantity |\n> |  | L-0001 | 3 |\n! Message: Tracking line added. [OK]", s.Do("tap OK"));
                 TrackedReceipt.Sent(s, 50511, "reservation_entry_number=0", "form.LotNumber=L-0005", "form.QuantityUserUOM=2", "form.QuantityLineUOM=2",

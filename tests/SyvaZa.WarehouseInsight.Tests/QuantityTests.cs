@@ -185,11 +185,11 @@ namespace SyvaZa.WarehouseInsight.Tests
                 erp.Reply(50523, "<VALUE>B,A,B,C</VALUE>");
             }, behaviors: TrackedReceipt.Behavior("qty_ext_code", "PALLET")))
             {
-                s.Scan("1000");
+                // The serial-tracked line puts the focus on OK, not on a field of the dialog.
+                s.Scan("1001");
                 s.Do("tap Quantity");
-                s.Do("fill Quantity = 4");
                 Assert.Equal("== \nPallet details\n(OK)\n(Cancel)\nPallet no.\n[: P-01]\nLayers\n[: ]\nDamaged <off>\nGrade\n[Grade: B]", s.Do("tap OK"));
-                TrackedReceipt.Sent(s, 50521, "barcode.ItemNumber=1000");
+                TrackedReceipt.Sent(s, 50521, "barcode.ItemNumber=1001");
 
                 s.Do("fill Pallet no. = P-99");
                 Assert.EndsWith("\nPallet details\n(OK)\n(Cancel)\nPallet no.\n[: P-99]\nLayers\n[: ]\nDamaged <off>\nGrade\n[Grade: B]\n! Error: Pallet P-99 is full. [OK]", s.Do("tap OK"));
@@ -200,7 +200,11 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("fill Grade = C");
                 Assert.EndsWith("\n! Message: Quantity saved. [OK]", s.Do("tap OK"));
                 TrackedReceipt.Sent(s, 50522, "pallet_no=P-77", "pallet_no_index=0");
-                TrackedReceipt.Sent(s, 50510, "form.QuantityUserUOM=4", "pallet_no=P-77", "layers=3", "damaged=true", "grade=C", "grade_index=2");
+                TrackedReceipt.Sent(s, 50510, "form.QuantityUserUOM=1", "pallet_no=P-77", "layers=3", "damaged=true", "grade=C", "grade_index=2");
+                // The closed dialog no longer listens: Enter on the receipt opens only the page's
+                // own entry, not the dialog's extension page.
+                s.Do("answer OK");
+                Assert.EndsWith("\nQuantity to receive of item 1000\n[: 10]", s.Do("key Enter"));
             }
         }
 
@@ -267,7 +271,8 @@ namespace SyvaZa.WarehouseInsight.Tests
             string blocks = Chain(Block("wmdmcontrollerhandleitembarcode"), Block("wmdmfindanyline", "columntofind", "Item No_", "searchvalue", Get("barcode.ItemNumber")),
                 TrackedReceipt.Quantity("0", TrackedReceipt.LotTracked, "0"), TrackedReceipt.Run("50530"));
             using (var s = TrackedReceipt.Open(blocks, data: erp => erp.Reply(50530, "<SUCCESS>1</SUCCESS>"), behaviors: new[] {
-                TrackedReceipt.Behavior("item_no", "1000", "scan_quantity_behavior", "4"), TrackedReceipt.Behavior("item_no", "1001", "scan_quantity_behavior", "7") }))
+                TrackedReceipt.Behavior("item_no", "1000", "scan_quantity_behavior", "4", "quantity_validation", "0"),
+                TrackedReceipt.Behavior("item_no", "1001", "scan_quantity_behavior", "7", "quantity_validation", "0") }))
             {
                 Assert.Equal(Dialog + "Lot number\n[: ]\n(info.png)\nExpiry date\n[: ]\n(calendar.png)\nQuantity\n[: 12]\n[Unit of measure: PCS]\n(calculator.png)", s.Scan("1000"));
                 TrackedReceipt.Sent(s, 102, "item_number=1000", "variant_code=", "bin_code=A-01", "uom=PCS");
@@ -280,6 +285,26 @@ namespace SyvaZa.WarehouseInsight.Tests
                 TrackedReceipt.Sent(s, 101, "item_number=1001", "serial_number=", "lot_number=", "uom=PCS");
                 s.Do("tap OK");
                 TrackedReceipt.Sent(s, 50530, "dialog_result=1", "form.QuantityUserUOM=7", "form.TotalQuantityLineUOM=8");
+            }
+        }
+
+        [Fact]
+        public void AScannedBoxIsCountedInTheLineUnitAndCappedAtWhatIsLeftOnTheLine()
+        {
+            // A box of two of item 1000 on its PCS line, which has 5 left; the dialog takes the
+            // scanned unit.
+            using (var s = TrackedReceipt.Open(data: erp => erp.Reply(700, "barcode", "1000-BOX", "<ITEM><NUMBER>1000</NUMBER><DESCR>Bicycle</DESCR><UOM>BOX</UOM>"
+                + "<BASEUOM>PCS</BASEUOM><UNITSOFMEASURE><UM code=\"PCS\" qty=\"1\"/><UM code=\"BOX\" qty=\"2\"/></UNITSOFMEASURE></ITEM>"),
+                behaviors: TrackedReceipt.Behavior("default_uom_behavior", "5")))
+            {
+                s.Scan("1000-BOX");
+                Assert.Contains("\nQuantity\n[: 2.5]\n[Unit of measure: BOX]\n", s.Do("tap Quantity"));
+                s.Do("fill Quantity = 3");
+                Assert.EndsWith("\n! Error: The quantity cannot be more than 2.5 BOX. [OK]", s.Do("tap OK"));
+                s.Do("answer OK");
+                s.Do("fill Quantity = 2");
+                s.Do("tap OK");
+                TrackedReceipt.Sent(s, 50510, "form.QuantityUserUOM=2", "form.QuantityLineUOM=4", "form.TotalQuantityLineUOM=7", "form.UnitOfMeasure=BOX");
             }
         }
 

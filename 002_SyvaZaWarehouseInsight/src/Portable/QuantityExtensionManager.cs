@@ -184,7 +184,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         {
             foreach (var ext in extension.Extensions)
             {
-                if (ext.ControlView.IsFocused)
+                if (ext.ControlView != null && ext.ControlView.IsFocused)
                 {
                     return ext.ControlView;
                 }

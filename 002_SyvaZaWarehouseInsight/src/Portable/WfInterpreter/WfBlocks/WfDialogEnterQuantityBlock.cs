@@ -590,15 +590,15 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
         }
 
         /// <summary>
-        /// Highest quantity the dialog allows; only New starts compute a limit, and negatives
+        /// Highest quantity the dialog allows; only Existing starts compute a limit, and negatives
         /// become zero.
         /// </summary>
         public static decimal GetMaxQty(ItemBarcode itemBarcode, StartFromOption startFrom, EventBehavior eventbehavior, string defaultUOM, string lineUOM, decimal lineTotalQuantity, decimal lineHandledQuantity, decimal lineQuantityToHandle)
         {
-            // decimal.MaxValue, kept as the value for non-New starts.
+            // decimal.MaxValue, kept as the value for non-Existing starts.
             decimal result = new decimal(-1, -1, -1, false, (byte)0);
             bool manualChange = eventbehavior == EventBehavior.ManualChangeQuantity;
-            if (startFrom == StartFromOption.New)
+            if (startFrom == StartFromOption.Existing)
             {
                 result = GetRemainingQtyOnRow(itemBarcode,
                                               manualChange,

@@ -246,6 +246,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
             OnBackPressed += EnterQuantityDialog_OnBackPressed;
             _OkCancelBar.OKButton.Clicked += BtnOk_Clicked;
             _OkCancelBar.CancelButton.Clicked += BtnCancel_Clicked;
+            // Enter is listened to only while this page is visible. It is attached before the
+            // pause below, so that OnDisappearing, which may come during the pause, removes it.
+            App.KeyManager.EnterPressed += KeyManager_EnterPressed;
 
             // OnAppearing runs again each time a child dialog closes. This flag builds the inline
             // extension controls only once.
@@ -289,10 +292,6 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 this.LastFocusedControl.Focus();
             }
             base.OnAppearing();
-
-            // Enter is listened to only while this page is visible. OnDisappearing removes the
-            // handler again.
-            App.KeyManager.EnterPressed += KeyManager_EnterPressed;
         }
 
         private void KeyManager_EnterPressed(object sender, KeyPressedEventArgs e)

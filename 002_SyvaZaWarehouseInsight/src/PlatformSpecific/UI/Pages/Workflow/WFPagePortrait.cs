@@ -657,7 +657,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                             {
                                 details.ItemBC.UnitOfMeasure = (string)(selectedRow[columnMappingName]);
                             }
-                            details.LineUOM = details.ItemBC.UnitOfMeasure;
+                            details.LineUOM = (string)(selectedRow[columnMappingName]);
                         }
 
                         columnMappingName = CommonFunctions.GetColumnMappingName(columns, _commonLineFields.BinCodeColumn);
