@@ -43,7 +43,8 @@
 //   <on> / <off>             a switch, on its label's line (the label before it, else after it)
 //   (name)                   an image with a tap gesture: its file name, or "image"
 //   [title: item]            a picker and its selected item; a date picker shows [date]
-//   - text                   a list item, tile or side-menu item: the labels of its cell
+//   - text                   a list item, tile or side-menu item: the labels of its cell, then
+//                            the <on> / <off> of a switch in it (a tap toggles that switch)
 //   | caption | caption |    a grid: its visible columns, then one line per row, the selected row
 //   > | cell | cell |        starting with ">"
 //   (overlay)                a visible window the app added over other apps (the scan button)

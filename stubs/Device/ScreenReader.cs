@@ -274,7 +274,8 @@ namespace Device
 
         /// <summary>
         /// One line per item with the labels of its cell; a tap selects the item and raises
-        /// ItemTapped, as a touch on the row does.
+        /// ItemTapped, as a touch on the row does. A switch in the cell shows at the end of its line
+        /// and a tap toggles it instead.
         /// </summary>
         private void AddItems(ListView list, bool enabled)
         {
@@ -284,6 +285,7 @@ namespace Device
                 Cell cell = cells[i];
                 int index = i;
                 var texts = new List<string>();
+                var toggles = new List<Switch>();
                 var textCell = cell as TextCell;
                 if (textCell != null)
                 {
@@ -293,16 +295,24 @@ namespace Device
                 var viewCell = cell as ViewCell;
                 if (viewCell != null)
                 {
-                    CollectLabels(viewCell.View, texts);
+                    CollectLabels(viewCell.View, texts, toggles);
                 }
                 texts.RemoveAll(string.IsNullOrEmpty);
                 string text = string.Join(" ", texts);
+                string[] names = new[] { text }.Concat(texts).ToArray();
+                Switch toggle = toggles.FirstOrDefault();
+                if (toggle != null)
+                {
+                    Line("- " + text + " " + (toggle.IsToggled ? "<on>" : "<off>"));
+                    Taps.Add(Target.Tap(enabled && cell.IsEnabled && toggle.IsEnabled, () => toggle.IsToggled = !toggle.IsToggled, names));
+                    continue;
+                }
                 Line("- " + text);
-                Taps.Add(Target.Tap(enabled && cell.IsEnabled, () => list.NotifyRowTapped(index, cell), new[] { text }.Concat(texts).ToArray()));
+                Taps.Add(Target.Tap(enabled && cell.IsEnabled, () => list.NotifyRowTapped(index, cell), names));
             }
         }
 
-        private static void CollectLabels(Element element, List<string> texts)
+        private static void CollectLabels(Element element, List<string> texts, List<Switch> toggles)
         {
             var visual = element as VisualElement;
             if (element == null || (visual != null && !visual.IsVisible))
@@ -315,9 +325,15 @@ namespace Device
                 texts.Add(label.Text ?? label.FormattedText?.ToString());
                 return;
             }
+            var toggle = element as Switch;
+            if (toggle != null)
+            {
+                toggles.Add(toggle);
+                return;
+            }
             foreach (Element child in element.LogicalChildren)
             {
-                CollectLabels(child, texts);
+                CollectLabels(child, texts, toggles);
             }
         }
 

@@ -8,7 +8,7 @@
 // key order), then "N.xml"; otherwise by "<ERROR>No reply for event N</ERROR>". A Business Central
 // call looks in the data folder's subfolder "bc" first (its menus have other columns).
 // Each call is one line of requests.log: the event id, key=value for each parameter, "@" and the
-// URL path it was sent to (which holds the company on Business Central).
+// URL path as it was sent (which holds the company on Business Central).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,7 +78,7 @@ namespace ErpServer
                     }
                 }
 
-                string line = string.Join(" ", new[] { eventId.ToString() }.Concat(parameters.Select(p => p.Key + "=" + p.Value))) + " @ " + context.Request.Url.AbsolutePath;
+                string line = string.Join(" ", new[] { eventId.ToString() }.Concat(parameters.Select(p => p.Key + "=" + p.Value))) + " @ " + context.Request.RawUrl;
                 File.AppendAllText(Path.Combine(dataFolder, "requests.log"), line.Replace("\r", "\\r").Replace("\n", "\\n") + "\n");
 
                 string reply = SecurityElement.Escape((onPremise ? null : FindReply(Path.Combine(dataFolder, "bc"), eventId, parameters))

@@ -29,13 +29,13 @@ namespace SyvaZa.WarehouseInsight.Tests
 
                 // On Business Central the Windows sign-in (the web service's credentials) comes
                 // before the user sign-in.
-                string screen = device.Do("type <%config%&lt;ANY&gt;&lt;OPTION key=\"config_id\" value=\"WH1\"/&gt;&lt;OPTION key=\"company\" value=\"CRONUS UK\"/&gt;"
+                string screen = device.Do("type <%config%&lt;ANY&gt;&lt;OPTION key=\"config_id\" value=\"WH1\"/&gt;&lt;OPTION key=\"company\" value=\"CRONUS A/S\"/&gt;"
                     + "&lt;OPTION key=\"webservice\" value=\"" + url + "\"/&gt;&lt;OPTION key=\"login_mode\" value=\"1\"/&gt;&lt;/ANY&gt;>");
                 Assert.StartsWith("== Windows Sign In\n", screen);
                 device.Do("fill User name = whi");
                 Assert.StartsWith("== Sign In\n", device.Do("fill Password = key"));
                 device.Do("fill User name = alice");
-                Assert.Equal("== Warehouse Insight\n- Receive\n- Count\nalice\nCRONUS UK", device.Do("fill Password = secret"));
+                Assert.Equal("== Warehouse Insight\n- Receive\n- Count\nalice\nCRONUS A/S", device.Do("fill Password = secret"));
 
                 string[] requests = erp.Requests;
                 Assert.StartsWith("5 default_user_domain= user_name= password= ", requests[0]);
@@ -43,8 +43,8 @@ namespace SyvaZa.WarehouseInsight.Tests
                 Assert.StartsWith("80000 form_id=27 ", requests[requests.Length - 1]);
                 Assert.All(requests, r =>
                 {
-                    Assert.Contains(" webservice=" + url + " company=CRONUS UK config_id=WH1 loc_code=", r);
-                    Assert.Matches(" device_culture=en-US ip_address=\\S+ mac_address=\\S+ unique_guid=\\S+ device_id=\\S+ operating_system=android @ /WS/CRONUS%20UK/Codeunit/WHI$", r);
+                    Assert.Contains(" webservice=" + url + " company=CRONUS A/S config_id=WH1 loc_code=", r);
+                    Assert.Matches(" device_culture=en-US ip_address=\\S+ mac_address=\\S+ unique_guid=\\S+ device_id=\\S+ operating_system=android @ /WS/CRONUS%20A%2FS/Codeunit/WHI$", r);
                 });
             }
         }

@@ -144,7 +144,7 @@ namespace SyvaZa.WarehouseInsight.Tests
             {
                 Replies(erp);
                 erp.Reply(972, "<TRANSLATIONS><T n=\"login_title_user\">Staff sign-in</T></TRANSLATIONS>");
-                WriteConfig(_deviceFolder, erp.WebService, 1, "default_user_name", "alice", "default_user_password", "tfdsfs", "config_password", "1234");
+                WriteConfig(_deviceFolder, erp.WebService, 1, "default_user_name", "alice", "default_user_password", "tfdsfs", "config_password", "1234", "loglevel", "3");
                 File.WriteAllText(Path.Combine(_deviceFolder, "WMDMLog.txt"), "[2024-01-02 03:04:05.0000]  [Error]\nScanner jammed\n");
                 using (Handheld device = Handheld.Start(_deviceFolder))
                 {
@@ -172,8 +172,22 @@ namespace SyvaZa.WarehouseInsight.Tests
                     Assert.Equal(2, erp.Requests.Count(r => r.StartsWith("80000 ")));
 
                     device.Do("menu");
+                    device.Do("tap Configure");
+                    device.Do("fill Password = 1234");
+                    device.Do("tap OK");
+                    device.Do("menu");
+                    device.Do("tap Logging");
+                    Assert.EndsWith("\n! Message: The log was cleared. [OK]", device.Do("tap Clear log"));
+                    device.Do("answer OK");
+                    device.Do("menu");
+                    device.Do("tap Close");
+                    device.Do("menu");
                     Assert.StartsWith("== Staff sign-in\nEnter your user name and password.\n[User name: ]\n[Password: ]\n", device.Do("tap Sign out"));
+                    device.Do("fill User name = bob");
+                    device.Do("fill Password = secret");
                 }
+                // What is logged after Clear log starts the file again.
+                Assert.StartsWith("[Info]\nLogged In: [bob]", File.ReadAllText(Path.Combine(_deviceFolder, "WMDMLog.txt")), StringComparison.Ordinal);
             }
             Dictionary<string, string> config = ReadConfig(_deviceFolder);
             Assert.Equal("", config["default_user_name"]);

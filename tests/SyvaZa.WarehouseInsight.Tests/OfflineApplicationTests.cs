@@ -38,11 +38,11 @@ namespace SyvaZa.WarehouseInsight.Tests
                 device.Do("fill Choose the zone = BULK");
                 Assert.Equal(Grid + "\n> | A100 | 5 | False | BULK |", device.Do("tap OK"));
 
-                // The zone repeats and shows the previous entry's.
-                Assert.EndsWith("\n> | B200 | 1 | False | BULK |", AddEntry(device, "B200"));
+                // The quantity and the zone repeat and show the previous entry's.
+                Assert.EndsWith("\n> | B200 | 5 | False | BULK |", AddEntry(device, "B200"));
 
                 device.Do("menu");
-                Assert.Contains("\n[: B200]\nEnter the quantity\n[: 1]\n", device.Do("tap Modify"));
+                Assert.Contains("\n[: B200]\nEnter the quantity\n[: 5]\n", device.Do("tap Modify"));
                 device.Do("fill Enter the quantity = 7");
                 Assert.Equal(Grid + "\n| A100 | 5 | False | BULK |\n> | B200 | 7 | False | BULK |", device.Do("tap OK"));
 

@@ -112,14 +112,16 @@ namespace SyvaZa.WarehouseInsight.Tests
                 device.Do("menu");
                 device.Do("tap Barcoding");
                 string screen = device.Do("tap Use camera scanning");
-                Assert.Contains("\nUse camera scanning <on>\nBarcode formats\n- AZTEC\n", screen);
+                Assert.Contains("\nUse camera scanning <on>\nBarcode formats\n- AZTEC <off>\n", screen);
                 Assert.EndsWith("\n! Message: Camera scanning needs access to the camera.\n\u2022 Allow it on the next screen. [OK]", screen);
                 device.Do("answer OK");
                 device.Do("allow");
+                Assert.Contains("\n- QR CODE <on>\n", device.Do("tap QR CODE"));
                 device.Do("menu");
                 device.Do("tap Close");
                 Assert.EndsWith("\nCRONUS\n(overlay)", device.Do("tap Yes"));
                 Assert.Equal("true", Config("use_camera_scanner"));
+                Assert.Equal("true", Config("barcode_format_qrcode"));
 
                 Assert.Equal("== ", device.Do("tap overlay"));
                 Assert.StartsWith("== Warehouse Insight\n", device.Do("camera Cam-1"));

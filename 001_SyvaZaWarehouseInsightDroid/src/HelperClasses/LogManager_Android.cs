@@ -46,7 +46,8 @@ namespace SyvaZa.WarehouseInsight.Droid.HelperClasses
                 FileName = SaveAndLoad_Android.GetPath(NavParameters.LogFileName),
                 Layout = config.LogFormat,
                 ArchiveAboveSize = (long)(config.MaxLogSize * 1024 * 1024),
-                MaxArchiveFiles = 1
+                MaxArchiveFiles = 1,
+                KeepFileOpen = false
             };
             var logging = new LoggingConfiguration();
             if (config.LoggingLevel != ConfigManager.LogLevel.Off)

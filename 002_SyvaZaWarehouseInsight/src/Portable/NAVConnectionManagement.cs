@@ -115,7 +115,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 
         private string GetBCWebService(string webservice, string companyname)
         {
-            return webservice.Replace("ReplaceWithAPercentEncodedCompanyName", companyname);
+            return webservice.Replace("ReplaceWithAPercentEncodedCompanyName", Uri.EscapeDataString(companyname));
         }
 
         private void AddStandardParams(Dictionary<string, object> parameters)

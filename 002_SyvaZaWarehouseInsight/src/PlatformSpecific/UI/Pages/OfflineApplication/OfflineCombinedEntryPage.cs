@@ -298,7 +298,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.OfflineApplication {
             string strValue = field.DefaultValue;
 
             if (field.RepeatMode == OfflineApplicationField.RepeatModeOption.RepeatAndShow && this.PreviousEntry != null) {
-                strValue = (string)this.PreviousEntry[field.FieldName];
+                strValue = this.PreviousEntry[field.FieldName].ToString();
             }
             if (this.UpdateEntry != null) {
                 // ToString is used here, not a cast, because GetControlValue stores an int or
