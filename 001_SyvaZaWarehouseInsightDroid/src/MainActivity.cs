@@ -176,9 +176,11 @@ namespace SyvaZa.WarehouseInsight.Droid
 
         void AndroidEnvironment_UnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs e)
         {
-            // Marking every Java-side exception handled keeps the process alive, and it is not
-            // logged here.
-            e.Handled = true;
+            // Java-side exceptions are logged and left unhandled so the process does not go on
+            // in a broken state.
+            App.Logger.Error($"Unhandled Exception: {e.Exception?.Message}");
+            App.Logger.Error(e.Exception?.StackTrace);
+            e.Handled = false;
         }
 
         void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
