@@ -107,6 +107,10 @@ namespace SyvaZa.WarehouseInsight.Tests
                     // A tap on the selected row is a double tap: Modify, here cancelled at once.
                     Assert.EndsWith("\nNote?\n[: first]", device.Do("tap first"));
                     Assert.Equal(grid + "\n> | first | True | 3 | 2.5 | 3/14/2027 | EARLY |", device.Do("tap Cancel"));
+                    // Cancel on the checkbox stops the change too, without writing False.
+                    device.Do("tap first");
+                    Assert.EndsWith("\nPassed? <on>", device.Do("tap OK"));
+                    Assert.Equal(grid + "\n> | first | True | 3 | 2.5 | 3/14/2027 | EARLY |", device.Do("tap Cancel"));
 
                     // AUTO_CLOSE 2 closes the page after the send.
                     device.Do("menu");

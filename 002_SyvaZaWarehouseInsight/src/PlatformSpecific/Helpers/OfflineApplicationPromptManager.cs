@@ -142,7 +142,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
             return await Task.FromResult(true);
         }
 
-        public static async Task<bool> PromptForBoolean(OfflineApplicationField field, DataRow previousEntry, object defaultValueForUpdate)
+        public static async Task<object> PromptForBoolean(OfflineApplicationField field, DataRow previousEntry, object defaultValueForUpdate)
         {
             bool result = false;
 
@@ -172,6 +172,10 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
                 if (cbr.DialogResult == DialogResult.OK)
                 {
                     result = cbr.Value;
+                }
+                else
+                {
+                    return null;
                 }
             }
 
