@@ -60,6 +60,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
             }
             catch (Exception ex)
             {
+                _profileDocument = XDocument.Parse("<PROFILE></PROFILE>");
                 WMDMExceptionHandle.ShowErrorMessage(null, "Error loading profile", ex);
             }
         }
@@ -180,9 +181,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
             int colIndex = 0;
             string isGrouped = "0";
             ColumnSortDirection sortDir = ColumnSortDirection.None;
-            // The grid node is emptied first, so the saved state holds exactly the columns in
+            // The grid node's columns are removed first, so the saved state holds exactly the columns in
             // NAVColumns for this pass and no entries left from earlier layouts.
-            gridNode.RemoveNodes();
+            gridNode.Elements("COLUMN").Remove();
             // Columns missing from the live grid get indexes from 100000 upward, so they sort
             // after every real grid position and stay unique among themselves, e.g. two missing
             // columns get 100000 and 100001.
@@ -190,7 +191,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
             foreach (string colName in dataGrid.NAVColumns.Keys)
             {
                 ColumnProperty cp = dataGrid.NAVColumns[colName];
-                // Because the node was just emptied, this lookup only finds a column added earlier
+                // Because the columns were just removed, this lookup only finds a column added earlier
                 // in this same loop, so two entries with the same MappingName share one element
                 // and the later one's values win.
                 columnNode = (from el in gridNode.Elements() where (el.Name.LocalName == "COLUMN" && (string)el.Attribute("name") == cp.MappingName) select el).FirstOrDefault();
