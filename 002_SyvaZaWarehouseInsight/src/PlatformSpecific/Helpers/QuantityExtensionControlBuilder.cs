@@ -348,6 +348,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
                 // The first entry is taken out before the rest are added, so it only appears as a
                 // choice if it is repeated later in the list.
                 var selectedItem = items[0];
+                field.ResultValue = "";
                 items.RemoveAt(0);
                 foreach (var item in items)
                 {
