@@ -213,18 +213,19 @@ namespace SyvaZa.WarehouseInsight.Tests
             }
         }
 
+        private const string FindLineConfig = "<CONFIG><OPTION key=\"loc_code\" value=\"MAIN\"/><CULTURE><CULTURE_NAME>en-US</CULTURE_NAME></CULTURE><FINDLINETEMPLATE>"
+            + "<FINDLINETEMPLATEHEADER><APPLICATION_CODE>receive</APPLICATION_CODE><IGNORE_BINS>1</IGNORE_BINS><CONSIDER_QUANTITY>1</CONSIDER_QUANTITY></FINDLINETEMPLATEHEADER>"
+            + "<FINDLINETEMPLATELINE><FIND_ITEM>1</FIND_ITEM></FINDLINETEMPLATELINE></FINDLINETEMPLATE></CONFIG>";
+
         [Fact]
         public void FindMatchingLineUsesTheScreensTemplateAndPrefersALineWithQuantityLeft()
         {
-            string config = "<CONFIG><OPTION key=\"loc_code\" value=\"MAIN\"/><CULTURE><CULTURE_NAME>en-US</CULTURE_NAME></CULTURE><FINDLINETEMPLATE>"
-                + "<FINDLINETEMPLATEHEADER><APPLICATION_CODE>receive</APPLICATION_CODE><IGNORE_BINS>1</IGNORE_BINS><CONSIDER_QUANTITY>1</CONSIDER_QUANTITY></FINDLINETEMPLATEHEADER>"
-                + "<FINDLINETEMPLATELINE><FIND_ITEM>1</FIND_ITEM></FINDLINETEMPLATELINE></FINDLINETEMPLATE></CONFIG>";
             string workflow = Chain(Block("wmdmcontrollerinitform"), LineFields())
                 + Chain(Block("wmdmcontrollerhandledocumentbarcode"), Set("receipt_no", Get("barcode.DocumentNumber")), Block("wmdmloaddatasetv2", "@UpdateOption", "0", "eventid", "50000"))
                 + Chain(Block("wmdmcontrollerhandleitembarcode"), Block("wmdmfindmatchingline"), Block("wmdmsetstatus", "expression", "Found [found]"));
             using (var s = new WorkflowSession(workflow, data: erp =>
             {
-                erp.Reply(600, config);
+                erp.Reply(600, FindLineConfig);
                 string path = System.IO.Path.Combine(erp.Folder, "50000.receipt_no=RE0001.xml");
                 string receipt = System.IO.File.ReadAllText(path).Replace("<F i=\"1\">1000</F><F i=\"2\">Bicycle</F><F i=\"3\">5</F><F i=\"4\">0</F>", "<F i=\"1\">1001</F><F i=\"2\">Bicycle</F><F i=\"3\">5</F><F i=\"4\">5</F>");
                 System.IO.File.WriteAllText(path, receipt);
@@ -233,6 +234,34 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("tap Receive");
                 s.Scan("%WR%RE0001");
                 Assert.EndsWith("Found 1\n| Line | Item | Description | Qty | Received | To receive |\n| 10000 | 1001 | Bicycle | 5 | 5 | 0 |\n> | 20000 | 1001 | Touring bicycle | 3 | 1 | 0 |", s.Scan("1001"));
+            }
+        }
+
+        [Fact]
+        public void CardWithoutFindLineLooksOnlyAtItsLineAndAutoAdvanceWaitsUntilTheLineIsDone()
+        {
+            string workflow = Chain(Block("wmdmcontrollerinitform"), Block("wmdmdisplaymode", "@mode", "1", "autoadvance", "1", "findline", "0"), LineFields())
+                + Chain(Block("wmdmcontrollerhandledocumentbarcode"), Set("receipt_no", Get("barcode.DocumentNumber")), Block("wmdmloaddatasetv2", "@UpdateOption", "0", "eventid", "50000"))
+                + Chain(Block("wmdmcontrollerhandleitembarcode"), Block("wmdmfindmatchingline"), Block("wmdmadddocumentlinetocontext"),
+                    Block("wmdmsetstatus", "expression", "Found [Line No_]"), Block("wmdmloaddatasetv2", "@UpdateOption", "1", "eventid", "50020"));
+            using (var s = new WorkflowSession(workflow, data: erp =>
+            {
+                erp.Reply(600, FindLineConfig);
+                string path = System.IO.Path.Combine(erp.Folder, "50000.receipt_no=RE0001.xml");
+                string receipt = System.IO.File.ReadAllText(path).Replace("<F i=\"1\">1001</F>", "<F i=\"1\">1000</F>");
+                System.IO.File.WriteAllText(path, receipt);
+                string line = receipt.Substring(receipt.IndexOf("<TABLE id=\"line\">"));
+                erp.Reply(50020, line.Substring(0, line.IndexOf("<ROWS>"))
+                    + "<ROWS><R><FIELDS><F i=\"0\">10000</F><F i=\"1\">1000</F><F i=\"2\">Bicycle</F><F i=\"3\">5</F><F i=\"4\">2</F><F i=\"5\">0</F></FIELDS></R></ROWS></TABLE>");
+            }))
+            {
+                s.Do("tap Receive");
+                s.Scan("%WR%RE0001");
+                // Two of five received: the card stays on the line.
+                Assert.EndsWith("Found 10000\nLine:\n10000\nItem:\n1000\nDescription:\nBicycle\nQty:\n5\nReceived:\n2\nTo receive:\n0\n(Previous)\n(Next)", s.Scan("1000"));
+                s.Do("tap Next");
+                // The same item on the line before is not chosen.
+                Assert.Contains("Found 20000\nLine:\n20000\n", s.Scan("1000"));
             }
         }
     }

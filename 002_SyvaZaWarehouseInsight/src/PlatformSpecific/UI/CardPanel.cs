@@ -518,7 +518,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
             //try to figure out if the record is fully handled or not
             //if so, go to the next record.
 			advanceToNextRecord = false;
-			if (AutoAdvance)
+			if (AutoAdvance && GetSelectedRow() != null && _parentPage.GetQtyLeftToHandle(GetSelectedRow()) <= 0)
 			{
 				// Looks forward from the current row for the first row with quantity left to
 				// handle and selects it. Rows before the current one are never considered.
@@ -612,13 +612,13 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
 			//only needed if AllowFindLine is true.
 			if (!AllowFindLine)
 			{
-				// This narrowing is undone by the next statement, which resets the start to 0.
-				// Only the upper bound still limits the search to the current row.
+				// This narrows the search to the current row.
 				firstMatchingIndex = _lastSelectedIndex;
-				lastMatchingIndex = _lastSelectedIndex + 1;
+				lastMatchingIndex = Math.Min(_lastSelectedIndex + 1, DataSet.Rows.Count);
 			}
 
-			firstMatchingIndex = 0;
+			if (AllowFindLine)
+				firstMatchingIndex = 0;
 			//Try to find the passed in value on the passed in column.
 			//If we reach the last record in the dataset, do not attempt to wrap around.
 			for (int currentIndex = firstMatchingIndex; currentIndex < lastMatchingIndex; currentIndex++)
