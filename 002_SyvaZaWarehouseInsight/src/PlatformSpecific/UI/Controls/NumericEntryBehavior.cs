@@ -52,9 +52,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Controls
                 return;
             }
 
-            // Range is checked on every keystroke, so with a minimum of 10 the user cannot type
-            // the first digit "1".
-            if (doubleValue < MinimumValue || doubleValue > MaximumValue)
+            // Range is checked on every keystroke; with a positive minimum, a non-negative value
+            // below it is kept because further digits may still reach the minimum.
+            if (doubleValue > MaximumValue || (doubleValue < MinimumValue && (MinimumValue <= 0 || doubleValue < 0)))
             {
                 ((Entry)sender).Text = e.OldTextValue;
                 return;
