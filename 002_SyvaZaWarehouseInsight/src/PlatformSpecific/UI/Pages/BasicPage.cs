@@ -50,14 +50,15 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages
                 StackLayoutContent.Spacing = 0;
                 StackLayoutFooter.Spacing = 0;
                 StackLayout.Spacing = 0;
-                // Each of these helpers also adds its own area to StackLayout, so the adds below
-                // append the same views again.
+                // Each of these helpers also adds its own area to StackLayout, so the children are
+                // cleared before the adds below set the final order.
                 InitializeLayoutHeader();
                 InitializeLayoutContent();
                 InitiliazeLayoutFooter();
 
                 // Child order in StackLayout sets the vertical order on screen: header, content,
                 // menu, footer.
+                StackLayout.Children.Clear();
                 StackLayout.Children.Add(StackLayoutHeader);
                 StackLayout.Children.Add(StackLayoutContent);
                 StackLayout.Children.Add(StackLayoutMenu);
