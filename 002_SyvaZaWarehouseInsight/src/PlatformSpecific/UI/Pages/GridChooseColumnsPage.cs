@@ -39,6 +39,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages
         /// Completed with OK or Cancel once the dialog has been popped; the caller awaits its Task.
         /// </summary>
         protected TaskCompletionSource<DialogResult> _tcs;
+        private bool _closing;
 
         protected ListView _listView;
         protected Image _btnUp;
@@ -126,6 +127,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages
         /// </summary>
         private async void CheckboxListDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing)
+                return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // SetResult throws if the task is already complete, so only one of the back, cancel
             // and OK paths may finish the dialog.
@@ -135,12 +139,18 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing)
+                return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.Cancel);
         }
 
         private async void BtnOk_Clicked(object sender, EventArgs e)
         {
+            if (_closing)
+                return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.OK);
         }
