@@ -57,6 +57,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Miscellaneous
 
         private async void ConfirmDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (!_OkCancelBar.CancelButton.IsEnabled)
+                return;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(false);
         }
