@@ -151,6 +151,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Miscellaneous
         /// </summary>
         async void ManualConfigureButton_Clicked(object sender, EventArgs e)
         {
+            _manualConfigureButton.IsEnabled = false;
             await Application.Current.MainPage.Navigation.PopAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(true);
         }
