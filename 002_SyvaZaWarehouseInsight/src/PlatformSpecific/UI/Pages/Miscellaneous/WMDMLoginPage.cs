@@ -114,11 +114,11 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Miscellaneous
 
             // Focus goes to the first empty field, or to the button when both fields are filled
             // in.
-            if (edtUserName.Text.Trim().Equals(""))
+            if ((edtUserName.Text ?? "").Trim().Equals(""))
             {
                 edtUserName.Focus();
             }
-            else if (edtPassword.Text.Trim().Equals(""))
+            else if ((edtPassword.Text ?? "").Trim().Equals(""))
             {
                 edtPassword.Focus();
             }
@@ -264,7 +264,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Miscellaneous
             swRememberMe = new Xamarin.Forms.Switch();
             // Remember me starts on when a default user name was supplied, meaning credentials
             // were stored before.
-            swRememberMe.IsToggled = !string.IsNullOrEmpty(Username);
+            swRememberMe.IsToggled = !string.IsNullOrEmpty(edtUserName.Text?.Trim());
 
             slDone.Children.Add(swRememberMe);
 
@@ -387,8 +387,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Miscellaneous
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            _tcs.SetResult(DialogResult.Cancel);
-            Navigation.PopAsync(ConfigManager.Instance.ShowPageAnimations);
+            if (_tcs.TrySetResult(DialogResult.Cancel))
+                Navigation.PopAsync(ConfigManager.Instance.ShowPageAnimations);
             return true;
         }
 
@@ -442,8 +442,10 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Miscellaneous
 
                 // The page is popped before the result is set, so the caller continues once the
                 // login page is gone.
+                if (_tcs.Task.IsCompleted)
+                    return;
                 await Navigation.PopAsync(ConfigManager.Instance.ShowPageAnimations);
-                _tcs.SetResult(DialogResult.OK);
+                _tcs.TrySetResult(DialogResult.OK);
             }
             catch (Exception ex)
             {
