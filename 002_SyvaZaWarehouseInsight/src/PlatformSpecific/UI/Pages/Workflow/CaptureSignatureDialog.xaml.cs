@@ -23,6 +23,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// caller's await waits on it.
         /// </summary>
         TaskCompletionSource<SignatureDialogResult> _tcs;
+        bool _closing;
 
         public SignaturePadView SignaturePad { get; private set; }
         public bool AskForName { get; set; }
@@ -96,6 +97,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void CaptureSignatureDialog_OnBackPressed(Object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // dismiss the dialog before leave from keyboard handler
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // Completing only after the pop means the awaiting caller resumes with this dialog
@@ -106,6 +109,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new SignatureDialogResult("", null, DialogResult.Cancel));
         }
@@ -142,6 +147,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 var imagebyte = (image as MemoryStream).ToArray();
                 String Base64 = System.Convert.ToBase64String(imagebyte);
 
+                if (_closing) return;
+                _closing = true;
                 await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
                 _tcs.SetResult(new SignatureDialogResult(UserName.Text, Base64, DialogResult.OK));
             }
