@@ -55,7 +55,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         protected override void OnDisappearing()
         {
-            // DateSelected is not detached here, so it stays attached while the page lives.
+            // DateSelected is detached here and attached again when the page reappears.
+            _datepicker.DateSelected -= _datepicker_DateSelected;
             OnBackPressed -= ChooseDateDialog_OnBackPressed;
             _OkCancelBar.OKButton.Clicked -= BtnOk_Clicked;
             _OkCancelBar.CancelButton.Clicked -= BtnCancel_Clicked;
