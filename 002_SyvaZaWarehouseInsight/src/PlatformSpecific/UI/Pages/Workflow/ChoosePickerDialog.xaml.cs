@@ -13,6 +13,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class ChoosePickerDialog : BaseOKCancelDialogPage
     {
         TaskCompletionSource<ChooseOptionDialogResult> _tcs;
+        bool _isClosing;
         /// <summary>
         /// SelectedIndex starts at defaultIndex, so -1 leaves nothing selected.
         /// </summary>
@@ -100,8 +101,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </summary>
         private async Task DoOK()
         {
-            if (await ValidateValue())
+            if (await ValidateValue() && !_isClosing)
             {
+                _isClosing = true;
                 string value = "";
                 if (_picker.SelectedItem != null)
                 {
