@@ -18,6 +18,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </summary>
         protected TaskCompletionSource<DialogResult> _tcs;
 
+        private bool _closing;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="ConfirmDialog"/> class.
         /// </summary>
@@ -91,6 +93,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </param>
         private async void ConfirmDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (this._closing)
+            {
+                return;
+            }
+
+            this._closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // Back answers No, the same as the No button, never Cancel.
             this._tcs.SetResult(DialogResult.No);
@@ -108,6 +116,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </param>
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (this._closing)
+            {
+                return;
+            }
+
+            this._closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             this._tcs.SetResult(DialogResult.No);
         }
@@ -138,6 +152,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async Task DoYes()
         {
+            if (this._closing)
+            {
+                return;
+            }
+
+            this._closing = true;
             // Pop comes before SetResult, so code awaiting the result runs after the dialog has
             // left the stack.
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
