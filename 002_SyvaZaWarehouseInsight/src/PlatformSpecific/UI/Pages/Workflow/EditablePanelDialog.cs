@@ -43,6 +43,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </summary>
         private TaskCompletionSource<EditablePanelDialogResult> _tcs;
 
+        private bool _closing;
+
 
         private DataRow RowData { get; set; }
         private Dictionary<string, ColumnProperty> Columns { get; set; }
@@ -150,6 +152,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </param>
         private async void EditablePanelDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (this._closing)
+            {
+                return;
+            }
+
+            this._closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // Cancel and Back both return no data, so edits are discarded.
             this._tcs.SetResult(new EditablePanelDialogResult() { DialogResult = DialogResult.Cancel, ResultData = null});
@@ -167,6 +175,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </param>
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (this._closing)
+            {
+                return;
+            }
+
+            this._closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             this._tcs.SetResult(new EditablePanelDialogResult() { DialogResult = DialogResult.Cancel, ResultData = null });
         }
@@ -190,6 +204,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async Task DoOK()
         {
+            if (this._closing)
+            {
+                return;
+            }
+
+            this._closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // GetResultData runs after the pop; it reads the controls, which still hold the edited
             // values.
@@ -462,8 +482,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     }
                     else
                     {
-                        // When no item is selected SelectedItem is null and this throws.
-                        ret.Add(key, ((Picker)this.Controls[key]).SelectedItem.ToString());
+                        // When no item is selected SelectedItem is null and an empty string is returned.
+                        ret.Add(key, ((Picker)this.Controls[key]).SelectedItem?.ToString() ?? string.Empty);
                     }
                 }
                 else if (this.Controls[key] is NumericEntry)
