@@ -20,6 +20,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class EnterNumberDialog : BaseOKCancelDialogPage
     {
         TaskCompletionSource<InputNumberDialogResult> _tcs;
+        private bool _closing;
 
         protected decimal MinValue { get; set; }
         protected decimal MaxValue { get; set; }
@@ -65,8 +66,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
             _numericTextBox.Focus();
 
             base.OnAppearing();
-            // Subscribe to the enter key so OK action will occur when it's pressed.
-            App.KeyManager.EnterPressed += KeyManager_EnterPressed;
+            // Subscribe to the enter key so OK action will occur when it's pressed. The pause
+            // keeps the release of an Enter that opened the dialog from confirming it; a dialog
+            // that closed during the pause is not subscribed.
+            var stack = Application.Current.MainPage.Navigation.ModalStack;
+            if (stack.Count > 0 && stack[stack.Count - 1] == this)
+                App.KeyManager.EnterPressed += KeyManager_EnterPressed;
         }
 
         protected override void OnDisappearing()
@@ -104,7 +109,14 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async Task DoOK()
         {
-            if (await ValidateValue())
+            if (_closing)
+                return;
+            _closing = true;
+            if (!await ValidateValue())
+            {
+                _closing = false;
+            }
+            else
             {
                 // The dialog is popped before the result is set, so an awaiting caller resumes
                 // only after the page has left the modal stack.
