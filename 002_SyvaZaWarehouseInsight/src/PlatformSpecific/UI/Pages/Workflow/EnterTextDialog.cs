@@ -24,6 +24,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </summary>
         TaskCompletionSource<InputBoxResult> _tcs;
 
+        bool _closing;
+
         // Local References
         public WMDMEntry _edtSingleLine;
 
@@ -93,7 +95,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 _slDialogContent.Children.Add(_edtSingleLine);
             }
 
-            // Subscribed for the page's lifetime rather than per appearance, so scans keep
+            // Subscribed until the dialog closes rather than per appearance, so scans keep
             // arriving while another modal sits on top; the handler filters those out.
             App.KeyManager.BarcodeEntered += KeyManager_BarcodeEntered;
         }
@@ -198,6 +200,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void EnterTextDialog_OnBackPressed(object sender, EventArgs e)
         {
+            App.KeyManager.BarcodeEntered -= KeyManager_BarcodeEntered;
             // Close the Dialog
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
 
@@ -207,6 +210,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         
         async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            App.KeyManager.BarcodeEntered -= KeyManager_BarcodeEntered;
             // Close the Dialog
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
 
@@ -246,11 +250,17 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async Task DoOK()
         {
+            if (_closing)
+                return;
+            _closing = true;
+
             if (await ValidateValue())
             {
                 // Read before popping so the value reflects the editor at the moment of
                 // confirmation.
                 string value = MultiLine ? _edtMultiLine.Text : _edtSingleLine.Text;
+
+                App.KeyManager.BarcodeEntered -= KeyManager_BarcodeEntered;
 
                 // Close the Dialog
                 await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
@@ -258,6 +268,10 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 // The result is set after the pop completes, so awaiting callers resume with the
                 // dialog already gone.
                 _tcs.SetResult(new InputBoxResult(value, DialogResult.OK));
+            }
+            else
+            {
+                _closing = false;
             }
         }
         public static Task<InputBoxResult> ShowEnterTextDialog(INavigation navigation, string title, 
