@@ -16,6 +16,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class InspectContextDialog : BaseOKCancelDialogPage
     {
         TaskCompletionSource<bool> _tcs;
+        bool _closing;
 
         GridControl _dataGrid = new GridControl();
 
@@ -85,6 +86,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
 		private async void ZoomDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // Close the Dialog
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
 
@@ -94,6 +97,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // Close the Dialog
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
 
@@ -101,6 +106,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         }
         async void BtnOk_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // Close the Dialog
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
 
