@@ -159,7 +159,14 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 case "ENTER":
                     // Same call as the "add" menu option: empty first two arguments and the
                     // configured minimum date.
-                    await _detailPage.OnAddTrackingAsync("", "", ConfigManager.Instance.MinDate, true);
+                    try
+                    {
+                        await _detailPage.OnAddTrackingAsync("", "", ConfigManager.Instance.MinDate, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        WMDMExceptionHandle.ShowErrorMessage(this, "ItemTrackingMenuPage", ex, true);
+                    }
                     break;
             }
         }
