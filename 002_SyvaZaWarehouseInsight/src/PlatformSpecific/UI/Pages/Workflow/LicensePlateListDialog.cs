@@ -21,6 +21,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         TaskCompletionSource<TableLookupDialogResult> _tcs;
         protected int _lastSelectedIndex;
         private Dictionary<string, object> Context;
+        private bool _closing;
 
         #endregion
 
@@ -117,6 +118,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void ChooseTableDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing)
+                return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // The page is popped before the result is set, so the awaiting caller resumes after
             // the dialog is gone.
@@ -125,12 +129,18 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         async void BtnCancel_Clicked(System.Object sender, System.EventArgs e)
         {
+            if (_closing)
+                return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new TableLookupDialogResult(null, DialogResult.Cancel));
         }
 
         async void BtnOk_Clicked(System.Object sender, System.EventArgs e)
         {
+            if (_closing)
+                return;
+            _closing = true;
             Dictionary<string, object> actionresults = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
 
             // With no selected row the result is still OK, but the dictionary holds no "No_" key;
