@@ -48,9 +48,10 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void WFPageMasterDetail_OnBackPressed(object sender, System.EventArgs e)
         {
+            OnBackPressed -= WFPageMasterDetail_OnBackPressed;
             await Navigation.PopAsync(Portable.ConfigManager.Instance.ShowPageAnimations);
-            // SetResult throws if the task already has a result, so a second pop through this
-            // handler would fail.
+            // The handler removes itself before the pop, so a second back press cannot pop again
+            // or set the result twice.
             _tcs.SetResult(true);
         }
         #endregion
