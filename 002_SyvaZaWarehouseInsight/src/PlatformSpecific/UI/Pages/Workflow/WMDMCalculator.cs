@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using System.Globalization;
 
 using Xamarin.Forms;
 
@@ -29,6 +30,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// </summary>
         TaskCompletionSource<InputNumberDialogResult> _tcs;
         private bool ClearPreviousValue { get; set; }
+        private bool _isClosing;
 
 		/// <summary>
 		/// inputStringA is the left operand or last result, inputStringB is the number being typed,
@@ -87,8 +89,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 				};  
 				// A zero starting value leaves the default "0" in place.
 				if (initValue != 0) {
-					inputStringB = initValue.ToString();
-					labelResult.Text = initValue.ToString();
+					inputStringB = initValue.ToString(CultureInfo.InvariantCulture);
+					labelResult.Text = initValue.ToString(CultureInfo.InvariantCulture);
 				}
 				mainLayout.Children.Add(labelResult, 0, 0);  
 				Grid.SetColumnSpan(labelResult, 4);
@@ -131,6 +133,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
 				buttonAC.Clicked += (object sender, EventArgs e) => {
 					inputStringA = "";
+					operation = "";
 					inputStringB =  "";
 					labelResult.Text =  "0";
 				};
@@ -190,18 +193,18 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 				case "+":
 					// Arithmetic runs in double, and the result is stored back as text. For
 					// example, "7" / "2" gives "3.5".
-					inputStringA = (Convert.ToDouble(inputStringA) + Convert.ToDouble(inputStringB)).ToString();
+					inputStringA = (Convert.ToDouble(inputStringA, CultureInfo.InvariantCulture) + Convert.ToDouble(inputStringB, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
 					break;
 				case "-":
-					inputStringA = (Convert.ToDouble(inputStringA) - Convert.ToDouble(inputStringB)).ToString();
+					inputStringA = (Convert.ToDouble(inputStringA, CultureInfo.InvariantCulture) - Convert.ToDouble(inputStringB, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
 					break;
 				case "X":
-					inputStringA = (Convert.ToDouble(inputStringA) * Convert.ToDouble(inputStringB)).ToString();
+					inputStringA = (Convert.ToDouble(inputStringA, CultureInfo.InvariantCulture) * Convert.ToDouble(inputStringB, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
 					break;
 				case "/":
 					// Dividing by zero does not throw for double; it yields an infinity string. On
 					// OK, that string fails decimal parsing and the dialog returns Cancel.
-					inputStringA = (Convert.ToDouble(inputStringA) / Convert.ToDouble(inputStringB)).ToString();
+					inputStringA = (Convert.ToDouble(inputStringA, CultureInfo.InvariantCulture) / Convert.ToDouble(inputStringB, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
 					break;
 				} 
 				// Resetting to "0" lets the next digit start a fresh entry, because of the
@@ -316,6 +319,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 			base.OnDisappearing ();
 		}
 		async void WMDMCalculator_OnBackPressed(object sender, EventArgs e){
+			if (_isClosing) return;
+			_isClosing = true;
 			
 
 			// Popping before completing the task means the caller resumes only after the modal
@@ -325,12 +330,16 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 		}
         async void BtnCancel_Clicked(object sender, EventArgs e)
 		{
+			if (_isClosing) return;
+			_isClosing = true;
 			await Navigation.PopModalAsync (ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new InputNumberDialogResult(0, DialogResult.Cancel));
         }
 
         async void BtnOk_Clicked(object sender, EventArgs e)
 		{
+			if (_isClosing) return;
+			_isClosing = true;
             
 			try {
 				// Applies any pending operator first, so pressing OK on "2 + 3" returns 5.
@@ -340,7 +349,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 				decimal value = 0;;
 				// Parses the displayed text, so a display showing only an operator symbol fails
 				// here and returns Cancel.
-				if (decimal.TryParse(labelResult.Text, out value)) {
+				if (decimal.TryParse(labelResult.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out value)) {
 					await Navigation.PopModalAsync (ConfigManager.Instance.ShowPageAnimations);
 					_tcs.SetResult (new InputNumberDialogResult (value, DialogResult.OK));
 				} else {
