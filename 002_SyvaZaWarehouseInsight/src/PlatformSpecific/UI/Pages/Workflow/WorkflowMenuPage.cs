@@ -562,29 +562,35 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         /// <summary>
         /// Callers do not await this method. Barcode handling carries on after ProcessMenuClick has
-        /// moved on, and exceptions raised here are not caught by its try block.
+        /// moved on, so exceptions raised here are caught and shown here, not by its try block.
         /// </summary>
         private async void OnBarcodeEntered(object sender, string barcode)
         {
             Barcode barcodeObject;
-
-            // Pages with a text-only barcode block ask the factory for the text-only form of the
-            // barcode.
-            if (WorkflowPage.HasTextOnlyBarcodeBlock())
+            try
             {
-                barcodeObject = await BarcodeFactory.GetBarcode(barcode, true, WorkflowPage.GetPageContext());
+                // Pages with a text-only barcode block ask the factory for the text-only form of the
+                // barcode.
+                if (WorkflowPage.HasTextOnlyBarcodeBlock())
+                {
+                    barcodeObject = await BarcodeFactory.GetBarcode(barcode, true, WorkflowPage.GetPageContext());
+                }
+                else
+                {
+                    barcodeObject = await BarcodeFactory.GetBarcode(barcode, WorkflowPage.GetPageContext());
+                }
+
+                // The barcode's properties are put into the context under the "barcode." prefix before
+                // the controller handles it.
+                DependencyService.Get<IPlatformSpecificCommonFunctions>().PutPropertiesInContext("barcode.", barcodeObject, WorkflowPage.GetPageContext());
+
+                // Run controller actions
+                ((WFPageBase)WorkflowPage).Controller.HandleBarcodeWorkflow(barcodeObject);
             }
-            else
+            catch (Exception ex)
             {
-                barcodeObject = await BarcodeFactory.GetBarcode(barcode, WorkflowPage.GetPageContext());
+                WMDMExceptionHandle.ShowErrorMessage(this, "WorkflowMenuPage", ex);
             }
-
-            // The barcode's properties are put into the context under the "barcode." prefix before
-            // the controller handles it.
-            DependencyService.Get<IPlatformSpecificCommonFunctions>().PutPropertiesInContext("barcode.", barcodeObject, WorkflowPage.GetPageContext());
-
-            // Run controller actions
-            ((WFPageBase)WorkflowPage).Controller.HandleBarcodeWorkflow(barcodeObject);
         }
 
         private async Task<bool> ProcessMenuBinInquiry()
