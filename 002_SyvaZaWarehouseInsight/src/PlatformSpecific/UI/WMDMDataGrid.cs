@@ -156,6 +156,11 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
             // screen from reacting.
             App.KeyManager.DownPressed += KeyManager_DownPressed;
             App.KeyManager.UpPressed += KeyManager_UpPressed;
+            if (_page != null)
+            {
+                _page.Appearing += Page_Appearing;
+                _page.Disappearing += Page_Disappearing;
+            }
             CustomizeCellDisplayText += WMDMDataGrid_CustomizeCellDisplayText;
             SizeChanged += WMDMDataGrid_SizeChanged;
         }
@@ -175,6 +180,20 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
         private void WMDMDataGrid_SizeChanged(object sender, EventArgs e)
         {
             AutoSizeColumns();
+        }
+
+        private void Page_Appearing(object sender, EventArgs e)
+        {
+            App.KeyManager.DownPressed -= KeyManager_DownPressed;
+            App.KeyManager.UpPressed -= KeyManager_UpPressed;
+            App.KeyManager.DownPressed += KeyManager_DownPressed;
+            App.KeyManager.UpPressed += KeyManager_UpPressed;
+        }
+
+        private void Page_Disappearing(object sender, EventArgs e)
+        {
+            App.KeyManager.DownPressed -= KeyManager_DownPressed;
+            App.KeyManager.UpPressed -= KeyManager_UpPressed;
         }
 
         /// <summary>
@@ -417,7 +436,10 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
                         column.Width = column.Width + (extraSpace * (column.Width / sum));
 
                         //update the dictionary with the widths
-                        NAVColumns[column.FieldName].Width = column.Width;
+                        if (NAVColumns.ContainsKey(column.FieldName))
+                        {
+                            NAVColumns[column.FieldName].Width = column.Width;
+                        }
                     }
 
                     collection1.Add(column);
