@@ -428,18 +428,17 @@ namespace SyvaZa.WarehouseInsight.Portable
                     result = compareResult != 0;
                     break;
                 case "lt":
-                    // The ordering operators compare lengths, not text, so "b" < "aa" is true
-                    // here. Null strings throw.
-                    result = actualValueOfA.Length < actualValueOfB.Length;
+                    // The ordering operators use the same case-insensitive culture comparison.
+                    result = compareResult < 0;
                     break;
                 case "lte":
-                    result = actualValueOfA.Length <= actualValueOfB.Length;
+                    result = compareResult <= 0;
                     break;
                 case "gt":
-                    result = actualValueOfA.Length > actualValueOfB.Length;
+                    result = compareResult > 0;
                     break;
                 case "gte":
-                    result = actualValueOfA.Length >= actualValueOfB.Length;
+                    result = compareResult >= 0;
                     break;
                 default:
                     throw new Exception(string.Format(TranslationManager.Instance.GetTranslation("err_unknown_compare"), compareType));
