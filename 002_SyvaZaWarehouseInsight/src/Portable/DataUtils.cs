@@ -220,7 +220,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 								resEntry.LotNumber = resEle.Element("LOT_NUMBER").Value;
 								resEntry.ExpiryDate = CommonFunctions.GetDateFromServerString(resEle.Element("EXP").Value);
 								resEntry.SerialNumber = resEle.Element("SERIAL_NUMBER").Value;
-								resEntry.Positive = CommonFunctions.GetBool(resEle.Element("ENTRY_NUMBER").Value);
+								resEntry.Positive = CommonFunctions.GetDecimal(resEle.Element("QTY_BASE").Value, ConfigManager.Instance.CachedNAVServerCulture) > 0;
 								// Quantities are stored as magnitudes. The sign from the server is
 								// dropped here.
 								resEntry.QtyBase = Math.Abs(CommonFunctions.GetDecimal(resEle.Element("QTY_BASE").Value, ConfigManager.Instance.CachedNAVServerCulture));
@@ -393,15 +393,14 @@ namespace SyvaZa.WarehouseInsight.Portable
 					// This item has the possibility of having unit of measure elements within the barcode element.
 					var uomsEle = XmlTools.SelectSingleNode(ele, "UNITSOFMEASURE");
 
-					// Each UM element needs "code" and "qty" attributes. qty goes through
-					// decimal.Parse with the device culture, not the cached server culture used
-					// elsewhere.
+					// Each UM element needs "code" and "qty" attributes. qty is read with the
+					// cached server culture, as elsewhere.
 					if (uomsEle != null)
 					{
 						var units = uomsEle.Elements().Where(el => el.Name.LocalName == "UM");
 						foreach (var unit in units)
 						{
-							((ItemBarcode)barcode).AddItemUnitOfMeasure(((ItemBarcode)barcode).ItemNumber, unit.Attribute("code").Value, decimal.Parse(unit.Attribute("qty").Value));
+							((ItemBarcode)barcode).AddItemUnitOfMeasure(((ItemBarcode)barcode).ItemNumber, unit.Attribute("code").Value, CommonFunctions.GetDecimal(unit.Attribute("qty").Value, ConfigManager.Instance.CachedNAVServerCulture));
 						}
 					}
 				}
@@ -518,7 +517,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 					var units = uomsEle.Elements().Where(el => el.Name.LocalName == "UM");
 					foreach (var unit in units)
 					{
-						itemBarcode.AddItemUnitOfMeasure(itemBarcode.ItemNumber, unit.Attribute("code").Value, decimal.Parse(unit.Attribute("qty").Value));
+						itemBarcode.AddItemUnitOfMeasure(itemBarcode.ItemNumber, unit.Attribute("code").Value, CommonFunctions.GetDecimal(unit.Attribute("qty").Value, ConfigManager.Instance.CachedNAVServerCulture));
 					}
 				}
 			}
