@@ -349,10 +349,10 @@ namespace SyvaZa.WarehouseInsight.Portable
 				{
 					barcode = TrackPrefixedBarcode(upperStringChar, stringChar);
 				}
-				else
+				else if (BarcodeWedge == SyvaZa.WarehouseInsight.Portable.Enums.BarcodeWedgeType.KeyboardWithTimer)
 				{
-					// Every mode other than the prefix mode, including the plain keyboard mode,
-					// goes through timer-based detection.
+					// Only the timer mode goes through timer-based detection; other modes leave
+					// keys to KeyPressed.
 					barcode = await TrackUnPrefixedBarcode(upperStringChar, stringChar);
 				}
 			}
