@@ -322,10 +322,9 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
                 // A "(" with no matching ")" runs to the end of the string.
                 if (close == -1)
                 {
-                    // The float result goes back into the text through ToString, which follows the
-                    // current culture. An "E" exponent in large results is handled by the "E+"
-                    // rewrite in the parser.
-                    result = (SolveEquationSimplified(working.Substring(open + 1))).ToString();
+                    // The float result goes back into the text with a point, as the parser reads it.
+                    // An "E" exponent in large results is handled by the "E+" rewrite in the parser.
+                    result = (SolveEquationSimplified(working.Substring(open + 1))).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                     if (open == 0)
                     {
@@ -338,7 +337,7 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
                 }
                 else
                 {
-                    result = (SolveEquationSimplified(working.Substring(open + 1, close - open - 1))).ToString();
+                    result = (SolveEquationSimplified(working.Substring(open + 1, close - open - 1))).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                     begin = (open == 0) ? null : working.Substring(0, open);
                     end = (close == working.Length - 1) ? null : working.Substring(close + 1);

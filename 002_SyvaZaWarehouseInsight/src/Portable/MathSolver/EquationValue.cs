@@ -57,7 +57,7 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
             string val = input.Substring(0, length);
             try
             {
-                value = float.Parse(val);
+                value = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                 return true;
             }
             catch (Exception) { }
