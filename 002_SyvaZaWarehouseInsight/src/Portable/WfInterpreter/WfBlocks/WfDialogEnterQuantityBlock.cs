@@ -66,7 +66,7 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
 
                 // Must come before the scan checks and the defaults, since _startFrom and the lot
                 // and serial flags drive them.
-                GetBlockParams();
+                await GetBlockParams();
 
                 EventBehavior behavior = ((WFPageBase)_interpreter.Page).CurrentEventBehavior;
 
@@ -259,10 +259,10 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
         }
 
         /// <summary>
-        /// async void: the caller cannot await it, so the fields it sets are ready only if every
-        /// ExtractValueAsync finishes at once.
+        /// Returns a Task so the caller can await it; the fields it sets are ready once it
+        /// completes.
         /// </summary>
-        private async void GetBlockParams()
+        private async Task GetBlockParams()
         {
             // StartFrom is read from the block definition, defaulting to New.
             _startFrom = (StartFromOption)_interpreter.GetFieldValueAsInt(_blockElement, "StartFrom", (int)StartFromOption.New);
