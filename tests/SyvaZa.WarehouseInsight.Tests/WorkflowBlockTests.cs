@@ -60,7 +60,9 @@ namespace SyvaZa.WarehouseInsight.Tests
                     If(Compare("GT", Get("n"), Number("10")), Set("r2", Text("no")), null, Set("r2", Text("else"))),
                     // Text compares alphabetically, not by length: "abc" is less than "zz".
                     If(Compare("LT", Text("abc"), Text("zz")), Set("r3", Text("earlier")), null, Set("r3", Text("later"))),
-                    Block("wmdmsetstatus", "expression", "[r0] [r1] [r2] [r3] [unset]."),
+                    // A number and a text that is no number compare as text.
+                    If(Compare("EQ", Number("5"), Text("five")), Set("r4", Text("same")), null, Set("r4", Text("differ"))),
+                    Block("wmdmsetstatus", "expression", "[r0] [r1] [r2] [r3] [r4] [unset]."),
                     // A value under another name stands in for a missing one.
                     Block("wmdmsettitle", "other", "first value"),
                     Block("logic_boolean", "@BOOL", "FALSE"),
@@ -70,9 +72,9 @@ namespace SyvaZa.WarehouseInsight.Tests
                 + Chain(Block("customevent", "title", "Unknown"), Block("wmdmnosuchblock"));
             using (var s = new WorkflowSession(workflow, Menu("missing", "unknown")))
             {
-                Assert.Equal("== first value\ndo0 do1 else earlier .", s.Do("tap Receive"));
+                Assert.Equal("== first value\ndo0 do1 else earlier differ .", s.Do("tap Receive"));
                 s.Do("menu");
-                Assert.Equal("== first value\ndo0 do1 else earlier .\n! Error: This block has no value: <block type=\"wmdmsettitle\" xmlns=\"https://developers.google.com/blockly/xml\"></block> [OK]",
+                Assert.Equal("== first value\ndo0 do1 else earlier differ .\n! Error: This block has no value: <block type=\"wmdmsettitle\" xmlns=\"https://developers.google.com/blockly/xml\"></block> [OK]",
                     s.Do("tap missing"));
                 s.Do("answer OK");
                 s.Do("menu");

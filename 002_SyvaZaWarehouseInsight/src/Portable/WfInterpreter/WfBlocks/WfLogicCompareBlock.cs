@@ -64,11 +64,11 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
             }
 
             // Mixed or non-numeric values fall through to string comparison.
-            if (valueA is bool)
+            if (valueA is bool && valueB is bool)
             {
                 retVal = CommonFunctions.CompareBool(Convert.ToBoolean(valueA), Convert.ToBoolean(valueB), compareType);
             }
-            else if (valueA is Int32 || valueA is Double || valueA is Decimal || valueA is float)
+            else if ((valueA is Int32 || valueA is Double || valueA is Decimal || valueA is float) && (valueB is Int32 || valueB is Double || valueB is Decimal || valueB is float))
             {
                 retVal = CommonFunctions.CompareNumbers(Convert.ToDecimal(valueA), Convert.ToDecimal(valueB), compareType);
             }
