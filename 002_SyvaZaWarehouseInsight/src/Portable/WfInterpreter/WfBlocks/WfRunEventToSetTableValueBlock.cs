@@ -44,7 +44,13 @@ namespace SyvaZa.WarehouseInsight.Portable.WfInterpreter.WfBlocks
                         { tempTableFilter = "WHERE ("; }
                         else
                         { tempTableFilter += ","; }
-                        string filter = string.Format("{0}=CONST({1})", filterSetting, Convert.ToString(_interpreter.Page.GetPageContext()[filterSetting]));
+                        string filterValue = Convert.ToString(_interpreter.Page.GetPageContext()[filterSetting]);
+                        if (filterValue.IndexOfAny(new[] { '(', ')', ',', '"' }) >= 0)
+                        {
+                            await Messages.ShowMessage(_interpreter.Page.GetPage(), "Table filter value contains characters that are not allowed.");
+                            return false;
+                        }
+                        string filter = string.Format("{0}=CONST({1})", filterSetting, filterValue);
                         tempTableFilter += filter;
                     }
                 }
