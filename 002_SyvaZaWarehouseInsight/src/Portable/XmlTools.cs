@@ -64,10 +64,9 @@ namespace SyvaZa.WarehouseInsight.Portable
 
 		public static string GetOuterXML(XElement element)
 		{
-			var parent = element.Parent;
-			var reader = parent.CreateReader();
+			var reader = element.CreateReader();
 			reader.MoveToContent();
-			return reader.ReadInnerXml();
+			return reader.ReadOuterXml();
 		}
 
 		public static string GetInnerXML(XElement element)
