@@ -19,6 +19,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.OfflineApplication {
     /// </summary>
     public class OfflineCombinedEntryPage : BaseOKCancelDialogPage {
         private TaskCompletionSource<DialogResult> _tcs;
+        private bool _closing;
         private OfflineApplicationHeader OfflineHeader { get; set; }
         private DataTable _dataset;
         private Grid GridPanel { get; set; }
@@ -87,12 +88,16 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.OfflineApplication {
             await this.DoOK();
         }
         private async void EditablePanelDialog_OnBackPressed(object sender, EventArgs e) {
+            if (_closing) return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // The result is set only after the pop finishes, so the awaiting caller resumes with
             // this page already off the stack.
             this._tcs.SetResult(DialogResult.Cancel);
         }
         private async void BtnCancel_Clicked(object sender, EventArgs e) {
+            if (_closing) return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             this._tcs.SetResult(DialogResult.Cancel);
         }
@@ -121,6 +126,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.OfflineApplication {
                         this.UpdateEntry[field.FieldName] = this.GetControlValue(field);
                     }
                 }
+                if (_closing) return;
+                _closing = true;
                 await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
                 this._tcs.SetResult(DialogResult.OK);
             }

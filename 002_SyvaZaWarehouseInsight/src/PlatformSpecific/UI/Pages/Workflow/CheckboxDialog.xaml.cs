@@ -16,6 +16,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// whatever its state.
         /// </summary>
         TaskCompletionSource<CheckboxDialogResult> _tcs;
+        bool _closing;
         Xamarin.Forms.Switch _switch;
 
         public CheckboxDialog(TaskCompletionSource<CheckboxDialogResult> tcs, string title, string prompt, bool toggled) : base(true)
@@ -63,6 +64,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void CheckboxDialog_OnBackPressed(Object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // dismiss the dialog before leave from keyboard handler
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new CheckboxDialogResult(false, Portable.Enums.DialogResult.Cancel));
@@ -70,12 +73,16 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new CheckboxDialogResult(false, Portable.Enums.DialogResult.Cancel));
         }
 
         private async void BtnOk_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // Only OK reports the switch's actual state.
             _tcs.SetResult(new CheckboxDialogResult(_switch.IsToggled, Portable.Enums.DialogResult.OK));

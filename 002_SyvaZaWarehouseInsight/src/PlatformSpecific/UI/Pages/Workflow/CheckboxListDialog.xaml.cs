@@ -18,6 +18,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class CheckboxListDialog : BaseOKCancelDialogPage
     {
         protected TaskCompletionSource<DialogResult> _tcs;
+        protected bool _closing;
         protected ListView _listView;
 
         /// <summary>
@@ -92,6 +93,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void CheckboxListDialog_OnBackPressed(Object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // dismiss the dialog before leave from keyboard handler
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // Cancel does not undo toggles already written to the data; callers that need to
@@ -101,12 +104,16 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.Cancel);
         }
 
         private async void BtnOk_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.OK);
         }

@@ -18,6 +18,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class ChooseButtonDialog : BaseOKCancelDialogPage
     {
         TaskCompletionSource<ChooseOptionDialogResult> _tcs;
+        bool _closing;
 
         public ChooseButtonDialog(TaskCompletionSource<ChooseOptionDialogResult> tcs, string title, string prompt, List<string> buttonOptions, int defaultIndex) : base(true)
         {
@@ -35,6 +36,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
                 button.Clicked += async (s, e) =>
                 {
+                    if (_closing) return;
+                    _closing = true;
                     await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
                     // The index comes from IndexOf on the text, so with duplicate option texts the
                     // first matching index is always returned.
@@ -50,6 +53,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
             btnCancel.Clicked += async (s, e) =>
             {
+                if (_closing) return;
+                _closing = true;
                 await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
                 // The Cancel button returns an empty string, while Back returns null; both give
                 // index -1.
@@ -85,6 +90,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void ChoosePickerDialog_OnBackPressed(Object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // dismiss the dialog before leave from keyboard handler
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new ChooseOptionDialogResult(null, -1, Portable.Enums.DialogResult.Cancel));

@@ -18,6 +18,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         /// Cancel and Back report ConfigManager.Instance.MinDate together with DialogResult.Cancel.
         /// </summary>
         TaskCompletionSource<DateDialogResult> _tcs;
+        bool _closing;
         public DatePicker _datepicker;
 
         public ChooseDateDialog(TaskCompletionSource<DateDialogResult> tcs, string title, string prompt, DateTime defaultDate, string dateFormat) : base(true)
@@ -66,6 +67,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void ChooseDateDialog_OnBackPressed(Object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // dismiss the dialog before leave from keyboard handler
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new DateDialogResult(ConfigManager.Instance.MinDate, Portable.Enums.DialogResult.Cancel));
@@ -73,6 +76,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new DateDialogResult(ConfigManager.Instance.MinDate, Portable.Enums.DialogResult.Cancel));
         }
@@ -83,11 +88,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         }
 
         /// <summary>
-        /// Shared by OK and date selection; if both fire, SetResult on an already completed task
-        /// throws.
+        /// Shared by OK and date selection; if both fire, only the first closes the dialog.
         /// </summary>
         private async Task DoOK()
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new DateDialogResult(_datepicker.Date, Portable.Enums.DialogResult.OK));
         }

@@ -21,6 +21,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     {
         public WMDMDataGrid _Grid;
         private TaskCompletionSource<TableLookupDialogResult> _tcs;
+        private bool _closing;
         #region constructors
         /// <summary>
         /// Initializes a new instance of the <see cref="ChooseTableDialog"/> class.
@@ -148,6 +149,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void ChooseTableDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // The page is popped before the result is set, so the caller resumes with this dialog
             // already off the stack.
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
@@ -156,6 +159,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             this._tcs.SetResult(new TableLookupDialogResult(null, DialogResult.Cancel));
         }
@@ -182,6 +187,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 }
 
 
+                if (_closing) return;
+                _closing = true;
                 // With no selected row the result is still OK, carrying an empty dictionary.
                 await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
                 this._tcs.SetResult(new TableLookupDialogResult(actionresults, DialogResult.OK));

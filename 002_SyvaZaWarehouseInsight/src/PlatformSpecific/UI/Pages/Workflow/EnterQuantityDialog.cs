@@ -19,6 +19,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class EnterQuantityDialog : BaseOKCancelDialogPage
     {
         TaskCompletionSource<EnterQuantityDialogResult> _tcs;
+        bool _closing;
         StackLayout _slContent = new StackLayout();
         Image _btnCalc;
         Image _btnCalendar;
@@ -455,6 +456,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void EnterQuantityDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // Cancel and Back return empty strings, MinDate and zeros together with a Cancel
             // result. Callers should read only DialogResult in this case.
@@ -463,6 +466,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new EnterQuantityDialogResult("", "", ConfigManager.Instance.MinDate, 0, "", 0, Portable.Enums.DialogResult.Cancel));
         }
@@ -599,6 +604,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                         }
                     }
                 }
+                if (_closing) return;
+                _closing = true;
                 // The page is popped before the result is set, so the caller resumes with the
                 // dialog already closed.
                 await this.Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);

@@ -47,6 +47,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         private bool Loaded { get; set; } = false;
 
         protected TaskCompletionSource<bool> _tcs;
+        protected bool _closing;
         protected Portable.WfInterpreter.WfInterpreter _interpreter = null;
 
         DataTable dataset = new DataTable();
@@ -141,6 +142,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         public async void ClosePage()
         {
+            if (_closing) return;
+            _closing = true;
             // The grid layout is saved before the page is popped.
             _dataGrid.SaveState();
             // This completes the caller's wait. Calling SetResult a second time on the same source

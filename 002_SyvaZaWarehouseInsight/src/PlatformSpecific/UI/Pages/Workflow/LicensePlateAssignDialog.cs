@@ -22,6 +22,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class LicensePlateAssignDialog : BaseOKCancelDialogPage
     {
         protected TaskCompletionSource<LPAssignDialogResult> _tcs;
+        protected bool _closing;
         protected WMDMDataGrid _Grid;
         /// <summary>
         /// Key is "&lt;License Plate No_&gt;_&lt;Line No_&gt;", for example "LP01_10000". Lookups
@@ -87,6 +88,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         async void LicensePlateAssignDialog_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             // The page is popped before the result is set, so the caller continues only after the
             // dialog has closed.
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
@@ -95,6 +98,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(new LPAssignDialogResult { DialogResult = Portable.Enums.DialogResult.Cancel });
         }
@@ -136,6 +141,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                         break;
                 }
             }
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             // The whole requirements dictionary is returned, so lines left at 0 are included too.
             _tcs.SetResult(new LPAssignDialogResult { DialogResult = Portable.Enums.DialogResult.OK, Lines = _requirements, UpdatingAction = action });

@@ -19,6 +19,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         #region Private Properties
 
         TaskCompletionSource<DialogResult> _tcs;
+        bool _closing;
         private QuantityExtensionHeader QtyExtension { get; set; }
         private Dictionary<string, object> PageContext { get; set; }
         private bool Loaded { get; set; }
@@ -155,12 +156,16 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
         private async void QuantityExtensionsPage_OnBackPressed(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.Cancel);
         }
 
         private async void BtnCancel_Clicked(object sender, EventArgs e)
         {
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.Cancel);
         }
@@ -179,6 +184,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
             {
                 return;
             }
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(DialogResult.OK);
         }

@@ -13,6 +13,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
     public class ShowPictureDialog : BaseOKCancelDialogPage
     {
         TaskCompletionSource<bool> _tcs;
+        bool _closing;
         bool _stopTimer;
         readonly Image _img;
         readonly Label _prompt;
@@ -82,6 +83,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                                                      {
                                                          try
                                                          {
+                                                             if (_closing) return;
+                                                             _closing = true;
                                                              await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
                                                              _tcs.SetResult(true);
                                                          }
@@ -117,6 +120,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         private async void ShowPictureDialog_OnBackPressed(object sender, EventArgs e)
         {
             _stopTimer = true;
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(true);
         }
@@ -130,6 +135,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
         private async void BtnOk_Clicked(object sender, EventArgs e)
         {
             _stopTimer = true;
+            if (_closing) return;
+            _closing = true;
             await Navigation.PopModalAsync(ConfigManager.Instance.ShowPageAnimations);
             _tcs.SetResult(true);
         }
