@@ -502,7 +502,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         public async Task GetDeviceConfigFromNAV()
         {
             App.Logger.Trace("Start ConfigManager::GetDeviceConfigFromNAV");
-            string textFromServer = await NAVConnectionManagement.Instance.GetResponseFromNAV(600);
+            string textFromServer = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getDeviceConfig);
             CommonFunctions.CheckError(textFromServer, true);
             ParseDeviceConfig(textFromServer);
             Logo = ParseLogo(textFromServer);

@@ -345,7 +345,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["form_id"] = 24;
 			// The same request 700 with form 24 is used by ParseItemDataFromServer. The reply is
 			// checked for a server error before its first characters are inspected.
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(700, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_decodeItemBarcode, pageContext);
 			CommonFunctions.CheckError(xml, true);
 
 			Barcode barcode;
@@ -422,7 +422,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			// Build out the form and send to server.
 			pageContext["barcode"] = itemBarcode.OriginalBarcode;
 			pageContext["form_id"] = 24;
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(700, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_decodeItemBarcode, pageContext);
 			CommonFunctions.CheckError(xml, true);
 
 			// Load in the xml string to an Xml Document. 
@@ -484,7 +484,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["serial_number"] = itemBarcode.SerialNumber;
 			pageContext["bin_code"] = itemBarcode.BinCode;
 
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(702, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getItemDetails, pageContext);
 			CommonFunctions.CheckError(xml, true);
 
 			// Load in the xml string to an Xml Document. 
@@ -544,7 +544,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["bin_code"] = binCode;
 			pageContext["uom"] = UOM;
 
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(101, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getLotQtyByUOM, pageContext);
 
 			CommonFunctions.CheckError(xml, true);
 			// The reply carries a single quantity as its first value, read with the server
@@ -568,7 +568,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["bin_code"] = binCode;
 			pageContext["uom"] = UOM;
 
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(102, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getItemBinQtyByUOM, pageContext);
 
 			CommonFunctions.CheckError(xml, true);
 
@@ -587,7 +587,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 				pageContext["bin_code"] = binCode;
 
 				// Retrieve the response from NAV
-				var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(500, pageContext);
+				var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_isBinValid, pageContext);
 
 				// Only an exact result of "1" counts as a valid bin. Any other text counts as
 				// invalid.
@@ -608,7 +608,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["item_number"] = barcode.ItemNumber;
 			pageContext["variant_code"] = barcode.VariantCode;
 			// Retrieve the response from NAV
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(801, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_createLotNumber, pageContext);
 			// The result of request 801 replaces LotNumber whatever it contains.
 			barcode.LotNumber = CommonFunctions.GetValueResult(xml, true);
 			App.Logger.Trace("Stop DataUtils::CreateLotNumber");
@@ -627,7 +627,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["variant_code"] = barcode.VariantCode;
 
 			// Retrieve the response from NAV
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(802, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_createSerialNumber, pageContext);
 			// The result of request 802 replaces SerialNumber whatever it contains.
 			barcode.SerialNumber = CommonFunctions.GetValueResult(xml, true);
 			App.Logger.Trace("Stop DataUtils::CreateSerialNumber");
@@ -645,7 +645,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 			pageContext["lp_number"] = lpnumber;
 			// send it to the server and await a response from NAV
 			// with the validity of the lp
-			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(95001, pageContext);
+			var xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.LicensePlateMgmt_getLicensePlate, pageContext);
 
 			//checking the xml for a NAV server error  
 			CommonFunctions.CheckError(xml, true);

@@ -63,7 +63,7 @@ namespace SyvaZa.WarehouseInsight.Portable
             DataTable dtTrackingCodes = null;
             Dictionary<string, ColumnProperty> columns = new Dictionary<string, ColumnProperty>(StringComparer.InvariantCultureIgnoreCase);
 
-            string itemTrackingCodesInfo = await NAVConnectionManagement.Instance.GetResponseFromNAV(962);
+            string itemTrackingCodesInfo = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getItemTrackingCodes);
 
             // Stops here on a server error reply before any parsing is attempted.
             CommonFunctions.CheckError(itemTrackingCodesInfo, true);

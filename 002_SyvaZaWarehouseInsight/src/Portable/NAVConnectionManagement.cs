@@ -186,7 +186,7 @@ namespace SyvaZa.WarehouseInsight.Portable
                 parameters["setfld" + key] = fieldsToUpdate[key];
             }
 
-            string xml = await GetResponse(920, parameters);
+            string xml = await GetResponse(NavGenEventID.WMDMMiscMgmt_setRecordValue, parameters);
             // Checked before parsing, so an error reply is handled there rather than failing in
             // XDocument.Parse.
             CommonFunctions.CheckError(xml, true);

@@ -69,7 +69,7 @@ namespace SyvaZa.WarehouseInsight.Portable
             ClearOfflineApps();
             
             // Server event 975 returns the offline application definitions.
-            string responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(975);
+            string responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getOfflineApplications);
             CommonFunctions.CheckError(responseNav);
             ParseOfflineApplications(fileManagement, responseNav);
             App.Logger.Trace("Stop OfflineManager::LoadOfflineApplicationsFromNAV");

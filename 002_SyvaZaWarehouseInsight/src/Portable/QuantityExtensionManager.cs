@@ -75,7 +75,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 
             // Server event 974 returns the extension definitions. Unlike offline apps, nothing is
             // written to a file.
-            string responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(974);
+            string responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getQuantityExtensions);
             CommonFunctions.CheckError(responseNav);
             var document = System.Xml.Linq.XDocument.Parse(responseNav);
             foreach (var element in document.Descendants("EXTENSION"))

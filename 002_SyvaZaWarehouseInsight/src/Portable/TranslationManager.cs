@@ -38,7 +38,7 @@ namespace SyvaZa.WarehouseInsight.Portable
         {
             App.Logger?.Trace("Start Translations::LoadTranslationsFromNAV");
             // Server event 972 returns T elements whose "n" attribute is the key.
-            string responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(972);
+            string responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getTranslations);
             CommonFunctions.CheckError(responseNav);
             var document = XDocument.Parse(responseNav);
             foreach (var element in document.Descendants("T"))

@@ -144,9 +144,9 @@ namespace SyvaZa.WarehouseInsight.Portable
 			var parameters = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
 			int tableid = 0;
 			if (windowsLogin)
-				tableid = 5;
+				tableid = NavGenEventID.WMDMMiscMgmt_testConnection;
 			else
-				tableid = 10;
+				tableid = NavGenEventID.WMDMMiscMgmt_validateLogin;
 
 			var responseError = await NAVConnectionManagement.Instance.GetResponseFromNAV(tableid);
 			CommonFunctions.CheckSuccess(responseError);

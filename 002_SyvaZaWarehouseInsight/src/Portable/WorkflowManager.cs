@@ -45,7 +45,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 					var parameters = new Dictionary<string, object>(System.StringComparer.InvariantCultureIgnoreCase);
 					parameters["workflow"] = workflowname;
 					parameters["include_override"] = "1";
-					var workFlowXML = await NAVConnectionManagement.Instance.GetResponseFromNAV(96001, parameters);
+					var workFlowXML = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMWorkflowManagement_getWorkflowBlob, parameters);
 					CommonFunctions.CheckError(workFlowXML, true);
 
 					// check if we have overrides

@@ -76,7 +76,7 @@ namespace SyvaZa.WarehouseInsight.Portable
 		{
 			App.Logger.Trace("Start OverrideManager::LoadOverridesFromNAV");
 			ClearOverrides();
-			var overridesxml = await NAVConnectionManagement.Instance.GetResponseFromNAV(96003);
+			var overridesxml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMWorkflowManagement_getEventOverrides);
 			CommonFunctions.CheckError(overridesxml, true);
 			ParseOverridesXML(overridesxml);
 			App.Logger.Trace("Stop OverrideManager::LoadOverridesFromNAV");

@@ -50,13 +50,12 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
 
         public async Task<bool> CheckUpdateAvailable()
         {
-            const int API_ID = 20;
             var parameters = new Dictionary<string, object>
             {
               { "file_type", 1}
             };
 
-            string result = await NAVConnectionManagement.Instance.GetResponseFromNAV(API_ID, parameters);
+            string result = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getVersionInfo, parameters);
             CommonFunctions.CheckError(result, true);
             ParseVersionXML(result);
             CompareVersions();
@@ -189,8 +188,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
                 {
                     parameters["offset"] = offset;
 
-                    int API_ID = 21;
-                    string result = await NAVConnectionManagement.Instance.GetResponseFromNAV(API_ID, parameters);
+                    string result = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getLatestVersion, parameters);
                     CommonFunctions.CheckError(result, true);
 
                     if (string.IsNullOrEmpty(result))

@@ -118,8 +118,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.Helpers
             {
             };
 
-            const int API_ID = 973;
-            string xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(API_ID, parameters);
+            string xml = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getIcons, parameters);
             CommonFunctions.CheckError(xml, true);
             ParseImageXML(xml);
         }

@@ -614,7 +614,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Landing
             // The menu is requested with form_id 27, and the response is checked for an error
             // before the current menu is cleared. A failed request leaves MenuList as it was, so
             // the fallback in DoLogin still works.
-            string response = await NAVConnectionManagement.Instance.GetResponseFromNAV(80000, parameters);
+            string response = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMenuMgmt_generateMenu, parameters);
             CommonFunctions.CheckError(response, true);
 
             ClearMainMenu();

@@ -86,7 +86,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 // other ID is sent as given and its "line" node is read.
                 if (this.EventID == 0)
                 {
-                    string response = await NAVConnectionManagement.Instance.GetResponseFromNAV(412, context);
+                    string response = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_genericTableLookup, context);
                     // The error check runs before parsing, so a failed response never reaches the
                     // grid.
                     CommonFunctions.CheckError(response, true);

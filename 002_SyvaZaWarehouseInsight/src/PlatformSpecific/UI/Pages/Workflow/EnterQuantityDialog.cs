@@ -714,7 +714,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 values["lot_number"] = this.LotNumber.Text;
                 values["exp_date"] = this.ExpiryDate.Text;
 
-                String response = await NAVConnectionManagement.Instance.GetResponseFromNAV(703, values);
+                String response = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getLotInfo, values);
                 CommonFunctions.CheckError(response, true);
                 DataTable dtLineInfo = DataUtils.ParseDataSet(response, "line", ref columns);
                 if (dtLineInfo.Rows.Count > 0)
@@ -731,7 +731,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                                 this._itemBarcode.ItemNumber,
                                 this._itemBarcode.VariantCode,
                                 this.LotNumber.Text);
-                    MiscNAVResult opResult = await NAVConnectionManagement.Instance.SetRecordValue(703, 6505, lnFilter, dresult.ResultData, 1);
+                    MiscNAVResult opResult = await NAVConnectionManagement.Instance.SetRecordValue(NavGenEventID.WMDMMiscMgmt_getLotInfo, 6505, lnFilter, dresult.ResultData, 1);
                     // Only a Fail value of 1 counts as a failed save. It is raised as an exception
                     // so the shared handler below shows it.
                     if (opResult.Fail == 1)
@@ -762,7 +762,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                 values["serial_number"] = this.SerialNumber.Text;
                 values["exp_date"] = this.ExpiryDate.Text;
                 
-                String response = await NAVConnectionManagement.Instance.GetResponseFromNAV(704, values);
+                String response = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMMiscMgmt_getSerialInfo, values);
                 CommonFunctions.CheckError(response, true);
                 DataTable dtLineInfo = DataUtils.ParseDataSet(response, "line", ref columns);
                 if (dtLineInfo.Rows.Count > 0)
@@ -778,7 +778,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                                 this._itemBarcode.ItemNumber,
                                 this._itemBarcode.VariantCode,
                                 this.SerialNumber.Text);
-                    MiscNAVResult opResult = await NAVConnectionManagement.Instance.SetRecordValue(704, 6504, snFilter, dresult.ResultData, 1);
+                    MiscNAVResult opResult = await NAVConnectionManagement.Instance.SetRecordValue(NavGenEventID.WMDMMiscMgmt_getSerialInfo, 6504, snFilter, dresult.ResultData, 1);
                     if (opResult.Fail == 1)
                     {
                         throw new Exception(TranslationManager.Instance.GetTranslation("err_saving_serial_info"));

@@ -99,7 +99,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
             // Request 95007 returns the plate list as XML; CheckError handles an error response
             // before parsing.
-            string xmlres = await NAVConnectionManagement.Instance.GetResponseFromNAV(95007, context);
+            string xmlres = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.LicensePlateMgmt_getDocList, context);
             CommonFunctions.CheckError(xmlres, true);
 
             // Column names are matched without regard to case.

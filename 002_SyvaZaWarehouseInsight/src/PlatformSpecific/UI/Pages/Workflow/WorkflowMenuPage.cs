@@ -634,7 +634,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     ["screen_height"] = Convert.ToInt32(pageBase.ScreenSize.Height).ToString()
                 };
 
-                var serverResult = await NAVConnectionManagement.Instance.GetResponseFromNAV(10011, requestContext);
+                var serverResult = await NAVConnectionManagement.Instance.GetResponseFromNAV(NavGenEventID.WMDMInvInquiryMgmt_getItemPicture, requestContext);
                 CommonFunctions.CheckError(serverResult);
 
                 XElement pictureNode = XmlTools.SelectSingleNode(XDocument.Parse(serverResult), "PICTURE");
