@@ -142,13 +142,13 @@ namespace SyvaZa.WarehouseInsight.Portable
 		public static async Task TestLogin(bool windowsLogin)
 		{
 			var parameters = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
-			int tableid = 0;
+			int eventId = 0;
 			if (windowsLogin)
-				tableid = NavGenEventID.WMDMMiscMgmt_testConnection;
+				eventId = NavGenEventID.WMDMMiscMgmt_testConnection;
 			else
-				tableid = NavGenEventID.WMDMMiscMgmt_validateLogin;
+				eventId = NavGenEventID.WMDMMiscMgmt_validateLogin;
 
-			var responseError = await NAVConnectionManagement.Instance.GetResponseFromNAV(tableid);
+			var responseError = await NAVConnectionManagement.Instance.GetResponseFromNAV(eventId);
 			CommonFunctions.CheckSuccess(responseError);
 		}
 

@@ -597,8 +597,8 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
                     {
                         // A true result here means the extension controls passed validation. Only
                         // false keeps the dialog open.
-                        bool qtyEsxtensionInvalid = await QuantityExtensionManager.Instance.ValidateExtensionControls(QtyExtension, PageContext);
-                        if (qtyEsxtensionInvalid == false)
+                        bool qtyExtensionValid = await QuantityExtensionManager.Instance.ValidateExtensionControls(QtyExtension, PageContext);
+                        if (qtyExtensionValid == false)
                         {
                             return;
                         }
