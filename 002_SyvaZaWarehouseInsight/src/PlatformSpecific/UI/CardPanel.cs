@@ -617,8 +617,6 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
 				lastMatchingIndex = Math.Min(_lastSelectedIndex + 1, DataSet.Rows.Count);
 			}
 
-			if (AllowFindLine)
-				firstMatchingIndex = 0;
 			//Try to find the passed in value on the passed in column.
 			//If we reach the last record in the dataset, do not attempt to wrap around.
 			for (int currentIndex = firstMatchingIndex; currentIndex < lastMatchingIndex; currentIndex++)
