@@ -175,7 +175,7 @@ namespace SyvaZa.WarehouseInsight.Tests
         {
             string extension = "<EXTENSIONS><EXTENSION><HEADER><CODE>PALLET</CODE><NEW_PAGE>1</NEW_PAGE><PAGE_TITLE>Pallet details</PAGE_TITLE></HEADER>"
                 + Field("pallet_no", "Pallet no.", "50521", "50522", "0") + Field("layers", "Layers", "0", "0", "2") + Field("damaged", "Damaged", "0", "0", "1")
-                + Field("grade", "Grade", "50523", "0", "5") + "</EXTENSION></EXTENSIONS>";
+                + Field("grade", "Grade", "50523", "50524", "5") + "</EXTENSION></EXTENSIONS>";
             using (var s = TrackedReceipt.Open(data: erp =>
             {
                 erp.Reply(974, extension);
@@ -183,6 +183,7 @@ namespace SyvaZa.WarehouseInsight.Tests
                 erp.Reply(50522, "<SUCCESS>1</SUCCESS>");
                 erp.Reply(50522, "pallet_no", "P-99", "<ERROR>Pallet P-99 is full.</ERROR>");
                 erp.Reply(50523, "<VALUE>B,A,B,C</VALUE>");
+                erp.Reply(50524, "<SUCCESS>1</SUCCESS>");
             }, behaviors: TrackedReceipt.Behavior("qty_ext_code", "PALLET")))
             {
                 // The serial-tracked line puts the focus on OK, not on a field of the dialog.
@@ -200,6 +201,8 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("fill Grade = C");
                 Assert.EndsWith("\n! Message: Quantity saved. [OK]", s.Do("tap OK"));
                 TrackedReceipt.Sent(s, 50522, "pallet_no=P-77", "pallet_no_index=0");
+                // Fields without a validation event are in the context of a later field's event.
+                TrackedReceipt.Sent(s, 50524, "layers=3", "damaged=True", "grade=C");
                 TrackedReceipt.Sent(s, 50510, "form.QuantityUserUOM=1", "pallet_no=P-77", "layers=3", "damaged=true", "grade=C", "grade_index=2");
                 // The closed dialog no longer listens: Enter on the receipt opens only the page's
                 // own entry, not the dialog's extension page.
@@ -253,6 +256,8 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Do("tap calculator.png");
                 s.Do("tap 4");
                 s.Do("tap X");
+                // "=" before the second number keeps the operator.
+                Assert.Contains("\nX\n(AC)\n", s.Do("tap ="));
                 s.Do("tap 2");
                 Assert.Contains("\n8\n(AC)\n", s.Do("tap ="));
                 Assert.Contains("\nPallets\n[: 8]\n", s.Do("tap OK"));

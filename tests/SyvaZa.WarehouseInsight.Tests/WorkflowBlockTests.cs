@@ -186,7 +186,7 @@ namespace SyvaZa.WarehouseInsight.Tests
         {
             string workflow = Chain(Block("wmdmcontrollerinitform"),
                     Block("wmdmstartanevent", "eventtostart", "prepare"),
-                    Set("calc", Block("wmdmevaldec", "expression", "([a] + 2) * 3")),
+                    Set("calc", Block("wmdmevaldec", "expression", "([a] + 2) * 3 - (1 / 1000000) * 1000000")),
                     Block("wmdmsetstatus", "expression", "Calc [calc]"),
                     Block("wmdmopenurl", "url", "https://example.com/help"),
                     Block("wmdmrunintent", "uri", "tel:5550100"),
@@ -203,7 +203,7 @@ namespace SyvaZa.WarehouseInsight.Tests
                 s.Erp.Reply(700, "barcode", "XYZ", "<ERROR>Unknown barcode</ERROR>");
                 Assert.Equal("== \nImage\n(Close)\n(Stay)", s.Do("tap Receive"));
                 Assert.Matches("^== \nImage\n\\(Close\\)\n\\(Stay\\)\nClosing in (10|9|8) s$", s.Do("wait 1000"));
-                Assert.Equal("== \nCalc 18", s.Do("tap Close"));
+                Assert.Equal("== \nCalc 17", s.Do("tap Close"));
                 string[] intents = s.Device.StartedIntents;
                 Assert.Equal(2, intents.Length);
                 Assert.Contains("https://example.com/help", intents[0]);
@@ -211,7 +211,7 @@ namespace SyvaZa.WarehouseInsight.Tests
 
                 // Unknown text runs the text-only chain, whose scan block scans item 1001.
                 Assert.Equal("== Other 1001", s.Scan("XYZ"));
-                Assert.Equal("== Back from other\nCalc 18", s.Scan("1001"));
+                Assert.Equal("== Back from other\nCalc 17", s.Scan("1001"));
             }
         }
 

@@ -142,13 +142,13 @@ namespace SyvaZa.WarehouseInsight.Portable
         /// </summary>
         public async Task<bool> ValidateExtControlValue(int eventID, string fieldName, string value, int selectedIndex, Dictionary<string, object> context)
         {
+            context[fieldName] = value;
+            context[string.Format("{0}_index", fieldName)] = selectedIndex;
             if (eventID == 0)
             {
                 return true;
             }
 
-            context[fieldName] = value;
-            context[string.Format("{0}_index", fieldName)] = selectedIndex;
             var responseNav = await NAVConnectionManagement.Instance.GetResponseFromNAV(eventID, context);
             CommonFunctions.CheckError(responseNav);
             return true;

@@ -64,6 +64,26 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI
 			App.KeyManager.RightPressed += KeyManager_RightPressed;
 			App.KeyManager.UpPressed += KeyManager_UpPressed;
 			App.KeyManager.DownPressed += KeyManager_DownPressed;
+			// Released while the owner page is hidden, so a closed page's panel is not held.
+			owner.Appearing += Page_Appearing;
+			owner.Disappearing += Page_Disappearing;
+		}
+
+		private void Page_Appearing(object sender, EventArgs e)
+		{
+			Page_Disappearing(sender, e);
+			App.KeyManager.LeftPressed += KeyManager_LeftPressed;
+			App.KeyManager.RightPressed += KeyManager_RightPressed;
+			App.KeyManager.UpPressed += KeyManager_UpPressed;
+			App.KeyManager.DownPressed += KeyManager_DownPressed;
+		}
+
+		private void Page_Disappearing(object sender, EventArgs e)
+		{
+			App.KeyManager.LeftPressed -= KeyManager_LeftPressed;
+			App.KeyManager.RightPressed -= KeyManager_RightPressed;
+			App.KeyManager.UpPressed -= KeyManager_UpPressed;
+			App.KeyManager.DownPressed -= KeyManager_DownPressed;
 		}
 
 		protected void CreatePanel()

@@ -218,6 +218,10 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
 
     public static class EquationSolver
     {
+        // Bracket results are written back in plain digits: "E" is the power operator here, so
+        // "1E+11" would read as 1^11.
+        private const string PlainNumberFormat = "0.#############################################";
+
         /// <summary>
         /// Replaces each [name] token with its context value, trying the exact key first and then
         /// the lowercase key. An unknown token becomes empty, and a null context leaves the input
@@ -322,9 +326,9 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
                 // A "(" with no matching ")" runs to the end of the string.
                 if (close == -1)
                 {
-                    // The float result goes back into the text with a point, as the parser reads it.
-                    // An "E" exponent in large results is handled by the "E+" rewrite in the parser.
-                    result = (SolveEquationSimplified(working.Substring(open + 1))).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    // The float result goes back into the text with a point and without an "E"
+                    // exponent, as the parser reads it.
+                    result = (SolveEquationSimplified(working.Substring(open + 1))).ToString(PlainNumberFormat, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (open == 0)
                     {
@@ -337,7 +341,7 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
                 }
                 else
                 {
-                    result = (SolveEquationSimplified(working.Substring(open + 1, close - open - 1))).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    result = (SolveEquationSimplified(working.Substring(open + 1, close - open - 1))).ToString(PlainNumberFormat, System.Globalization.CultureInfo.InvariantCulture);
 
                     begin = (open == 0) ? null : working.Substring(0, open);
                     end = (close == working.Length - 1) ? null : working.Substring(close + 1);
@@ -362,8 +366,7 @@ namespace SyvaZa.WarehouseInsight.Portable.MathSolver
             List<OperatorType> operators = new List<OperatorType>();
             List<PieceType> types = new List<PieceType>();
 
-            // Large floats print as forms like "1E+20"; folding "E+" into "E" lets the parser read
-            // it as an exponent.
+            // Folding "E+" into "E" lets the parser read "2E+3" as 2^3.
             input = input.Replace("E+", "E");
             input = input.Replace("^+", "^");
 

@@ -235,7 +235,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
             gridEN.IsVisible = _overrides.AllowChangeExpiry;
             lblEN.IsVisible = _overrides.AllowChangeExpiry;
 
-            // This handler lives for the whole life of the page, not just while it is shown.
+            // This handler lives until the dialog closes, not just while it is shown.
             // KeyManager_BarcodeEntered therefore checks that this page is on top before acting.
             App.KeyManager.BarcodeEntered += KeyManager_BarcodeEntered;
         }
@@ -349,6 +349,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
             _OkCancelBar.OKButton.Clicked -= BtnOk_Clicked;
             _OkCancelBar.CancelButton.Clicked -= BtnCancel_Clicked;
             App.KeyManager.EnterPressed -= KeyManager_EnterPressed;
+            if (_closing) App.KeyManager.BarcodeEntered -= KeyManager_BarcodeEntered;
             base.OnDisappearing();
 
             // The entries lose focus only after their focus has been recorded above and the

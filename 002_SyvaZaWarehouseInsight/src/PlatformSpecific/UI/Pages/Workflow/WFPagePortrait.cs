@@ -441,8 +441,7 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 
             if (_displayMode == DisplayModeType.GridView)
             {
-                // This call is not awaited, so the header totals below may be computed before the
-                // grid finishes merging.
+                // The grid merges synchronously, so the header totals below see the merged rows.
                 _grid.UpdateDataSetAsync(updatedDataSet, CommonFunctions.GetColumnMappingName(columns, _commonLineFields.LineNumberColumn, true));
             }
             else if (_displayMode == DisplayModeType.CardView)

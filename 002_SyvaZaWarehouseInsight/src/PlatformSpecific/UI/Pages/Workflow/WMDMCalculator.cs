@@ -186,8 +186,9 @@ namespace SyvaZa.WarehouseInsight.PlatformSpecific.UI.Pages.Workflow
 			
 		private void ProcessOperationEqual() {
 			try {
-				// With no pending operator, "=" (and OK) leaves the current entry untouched.
-				if (operation.Equals("")) return;
+				// With no pending operator or no second number yet, "=" (and OK) leaves the entry
+				// untouched.
+				if (operation.Equals("") || inputStringB.Equals("")) return;
 
 				switch (operation) {
 				case "+":
